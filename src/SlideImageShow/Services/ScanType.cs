@@ -1,0 +1,8 @@
+namespace SlideImageShow.Services
+{
+    public enum ScanType
+    {
+        FromCache = 0,
+        FromFileSystem = 1
+    }
+}
