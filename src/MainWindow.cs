@@ -1,5 +1,4 @@
 using SlideImageShow.Models;
-using SlideImageShow.Properties;
 using SlideImageShow.Resources;
 using SlideImageShow.Services;
 using SlideImageShow.Services.UIManager;
@@ -1452,7 +1451,7 @@ namespace SlideImageShow
                 // Hier werden die Ordner aus dem Set verwendet, nicht die der Ad-hoc-Playlist
                 foreach (var profileName in activeSet.ProfileNames)
                 {
-                    var profile = _profileService.LoadProfile(profileName).profile;
+                    var profile = _profileService.LoadProfile(profileName).Settings;
                     if (profile == null) continue;
 
                     var foldersToUse = (_settings.SetFolderMode == "Profile" && profile.Folders.Any())
@@ -1492,7 +1491,7 @@ namespace SlideImageShow
             if (startFullscreen) StartFullscreenWindow();
             UpdatePlaybackButtonStates();
 
-            var effectiveSettings = !_settings.IsProfileActive ? _settings : (_profileService.LoadProfile(_settings.ProfileName).profile ?? _settings);
+            var effectiveSettings = !_settings.IsProfileActive ? _settings : (_profileService.LoadProfile(_settings.ProfileName).Settings ?? _settings);
             LogService.LogTrace("Starting PlayerService task.");
 
             // Effektive Viewport-Dimensionen für den PlayerService

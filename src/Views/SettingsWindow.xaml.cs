@@ -235,7 +235,7 @@ namespace SlideImageShow.Views
 			}
 
 			if (Owner is MainWindow main)
-				await main.ApplyUpdatedSettings(UpdatedSettings, silent: false);
+				await main.ApplyUpdatedSettings(UpdatedSettings, isRestoring: false);
 		}
 
 		private async void SaveAndClose_Click(object sender, RoutedEventArgs e)

@@ -1,4 +1,3 @@
-using SlideImageShow.Helpers;
 using SlideImageShow.Models;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using SlideImageShow.ViewModels.Filter;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -12,21 +12,6 @@ using System.Text.Json;
 
 namespace SlideImageShow.Views.Developer
 {
-    // Eine Klasse zur Beschreibung einer exportierbaren Einstellung
-    public class ExportableSetting
-    {
-        public string Name { get; }
-        public string Description { get; }
-        public bool IsSelected { get; set; }
-
-        public ExportableSetting(string name, string description)
-        {
-            Name = name;
-            Description = description;
-            IsSelected = false; // Standardmäßig nicht ausgewählt
-        }
-    }
-
     public class DeveloperModeViewModel : INotifyPropertyChanged
     {
         private readonly AppSettings _currentSettings;

@@ -71,7 +71,7 @@ public partial class BackgroundControl : UserControl, IMainWindowSettingsBlock
     {
         var dlg = new WpfOpenFileDialog
         {
-            Filter = ImageFormats.GetFileDialogFilter(includeAll: true),
+            Filter = ImageFormats.GetFileDialogFilter(includeRaw: true),
             Title = "Hintergrundbild auswählen"
         };
         if (dlg.ShowDialog() == true)
