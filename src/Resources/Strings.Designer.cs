@@ -1815,6 +1815,12 @@ namespace SlideImageShow.Resources {
             }
         }
         
+        public static string Option_NewSetUnsaved {
+            get {
+                return ResourceManager.GetString("Option_NewSetUnsaved", resourceCulture);
+            }
+        }
+        
         public static string Option_StretchFill {
             get {
                 return ResourceManager.GetString("Option_StretchFill", resourceCulture);
@@ -2604,6 +2610,12 @@ namespace SlideImageShow.Resources {
         public static string Status_NoProfileToDelete {
             get {
                 return ResourceManager.GetString("Status_NoProfileToDelete", resourceCulture);
+            }
+        }
+        
+        public static string Status_NoSetSelected {
+            get {
+                return ResourceManager.GetString("Status_NoSetSelected", resourceCulture);
             }
         }
         
