@@ -1475,10 +1475,7 @@ namespace SlideImageShow
             else
             {
                 playlist = new List<long>(_playlist);
-                if (!_player.HasSlides())
-                {
-                    _player.SetSlideIds(playlist);
-                }
+                _player.SetSlideIds(playlist);
             }
 
             LogService.LogTrace($"Starting pipeline with {playlist.Count} images.");
@@ -1832,7 +1829,7 @@ namespace SlideImageShow
 
             UpdateUIMode();
 
-            if (_player.IsRunning)
+            if (_player.IsRunning && !_settings.IsSetActive) // Im Set hält der Player die Playlists der Profile
             {
                 LogService.LogTrace("ApplyUpdatedSettings: Player is running. Initiating hot-swap playlist update.");
                 _playlistUpdateTask = UpdateAndApplyFilters();

@@ -113,7 +113,7 @@ namespace SlideImageShow.Services
             lock (_slidesLock)
             {
                 _slideIds = newSlideIds;
-                _currentIndex = -1; // Start am Anfang
+                _currentIndex = -GetCellCountFromLayout(_currentSettings); // Start am Anfang: der nächste Schritt landet auf Index 0
                 _playedSessionCounter = 0;
                 // Der Pipeline mitteilen, dass die Playlist neu ist.
                 updateTask = _pipelineService?.UpdatePlaylistAsync(_slideIds, 0) ?? Task.CompletedTask;
@@ -235,6 +235,7 @@ namespace SlideImageShow.Services
                         {
                             await WaitImageDuration(activeSettings, cancellationToken);
                             if (cancellationToken.IsCancellationRequested) continue;
+                            if (_isPaused) continue; // Pause während der Wartezeit: kein weiteres Bild
                         }
                         
                         // Index-Logik
@@ -243,7 +244,7 @@ namespace SlideImageShow.Services
                         {
                             var playlist = GetCurrentPlaylist();
                             int playlistCount = playlist.Count;
-                            if (playlistCount == 0) continue;
+                            if (playlistCount == 0) { _isManualNavigation = false; continue; }
 
                             var currentIndex = GetCellCountFromLayout(activeSettings);
 
@@ -273,6 +274,7 @@ namespace SlideImageShow.Services
                             }
                             else
                             {
+                                _pipelineService?.UpdatePreloadConfiguration(activeSettings, currentIndex, _hostWidth, _hostHeight);
                                 _pipelineService?.Reset(_currentIndex);
                                 idsForFrame = new List<long>();
                                 for (int i = 0; i < currentIndex; i++)
@@ -624,7 +626,7 @@ namespace SlideImageShow.Services
                 var cellCount = GetCellCountFromLayout(currentSettings); // Nutze den existierenden Helper
 
                 // Reduziere den Index um die Anzahl der Zellen
-                _currentIndex = (_currentIndex - cellCount + currentPlaylist.Count) % currentPlaylist.Count;
+                _currentIndex = (_currentIndex - 2 * cellCount + currentPlaylist.Count) % currentPlaylist.Count; // zwei Frames zurück, der Loop geht einen vor
 
                 // Stelle sicher, dass der Index nicht negativ ist (wichtig bei Modulo mit negativen Zahlen)
                 if (_currentIndex < 0)

@@ -88,7 +88,7 @@ namespace SlideImageShow.Views
 			int deletedFilesCount = 0;
 			try
 			{
-				var cacheFolder = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ThumbCache"));
+				var cacheFolder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SlideImageShow", "ThumbCache"));
 				if (!cacheFolder.Exists)
 				{
 					MessageBox.Show("Der Thumbnail-Cache-Ordner existiert nicht.", "Hinweis", MessageBoxButton.OK, MessageBoxImage.Information);

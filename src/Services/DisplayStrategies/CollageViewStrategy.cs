@@ -22,7 +22,7 @@ namespace SlideImageShow.Services.DisplayStrategies
         {
             LogService.LogTrace($"Executing CollageViewStrategy.UpdateAsync. Images: {frame.Images.Count}, RowHeight: {frame.ActiveSettings.CollageRowHeight}.");
             
-            var layoutIdentifier = $"Collage_{frame.Images.Count}_{frame.ActiveSettings.CollageRowHeight}";
+            var layoutIdentifier = $"Collage_{frame.Images.Count}_{frame.ActiveSettings.CollageRowHeight}_{string.Join(",", frame.AllItems.Select(i => i.Id))}";
             Func<FrameworkElement> createMultiImageView = () => {
                 var collageCanvas = new Canvas();
                 var (gridWidth, gridHeight) = _host.CalculateGridDimensions(frame.ActiveSettings);
@@ -72,7 +72,7 @@ namespace SlideImageShow.Services.DisplayStrategies
             foreach (var item in items)
             {
                 var (width, height) = item.PixelSize;
-                if (item.Orientation == "RightTop" || item.Orientation == "LeftBottom")
+                if (item.Orientation == "RightTop" || item.Orientation == "LeftBottom" || item.Orientation == "Right side, top (Rotate 90 CW)" || item.Orientation == "Left side, bottom (Rotate 270 CW)")
                 {
                     (width, height) = (height, width);
                 }

@@ -244,8 +244,10 @@ public partial class SlideStage : UserControl, ITransitionHost
                     Storyboard.SetTargetProperty(fadeOutAnimation, new PropertyPath(Image.OpacityProperty));
                     fadeOutIn.Children.Add(fadeInAnimation);
                     fadeOutIn.Children.Add(fadeOutAnimation);
+                    var fadingOut = _activeBackgroundImage; // Bild, das diese Überblendung ausblendet
                     fadeOutIn.Completed += (s, e) =>
                     {
+                        if (_activeBackgroundImage != fadingOut) return; // eine spätere Überblendung hat schon getauscht
                         // Altes aktives Bild aufräumen
                         _activeBackgroundImage.Source = null;
                         _activeBackgroundImage.Visibility = Visibility.Collapsed;
@@ -292,6 +294,7 @@ public partial class SlideStage : UserControl, ITransitionHost
     public void ShowImmediate(BitmapSource bmp)
     {
         ClearMultiImageViews();
+        CurrentImage.BeginAnimation(Image.OpacityProperty, null); // gehaltene Ausblendung aus PrepareMultiImageContainer entfernen
         CurrentImage.Source = bmp;
         CurrentImage.Opacity = 1.0;
         NextImage.Source = null;

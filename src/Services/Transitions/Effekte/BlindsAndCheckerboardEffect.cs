@@ -18,8 +18,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
 
         public UIElement Apply(Storyboard sb, TransitionType type, ITransitionHost host, List<BitmapSource> bmps, TimeSpan duration, TimeSpan beginTime, AppSettings settings, TaskCompletionSource<bool> tcs, CancellationToken token)
         {
-            bool isReplacement = type == TransitionType.BlindsHorizontalFlip || type == TransitionType.BlindsVerticalFlip ||
-                                 (type >= TransitionType.CheckerboardSequential && type <= TransitionType.BlindsVerticalSlideIn);
+            bool isReplacement = type != TransitionType.BlindsHorizontalSlideIn && type != TransitionType.BlindsVerticalSlideIn;
             
             BitmapSource finalBitmap = isReplacement
                 ? host.CurrentImage.Source as BitmapSource
