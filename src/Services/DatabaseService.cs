@@ -202,7 +202,7 @@ namespace SlideImageShow.Services
                         string pName = isInclude ? $"$incFn{i}" : $"$exFn{i}";
                         string pattern = settings.FileNameFilterMode switch
                         {
-                            "startswith" => $"{parts[i]}%",
+                            "startswith" => $"%{Path.DirectorySeparatorChar}{parts[i]}%",
                             "endswith" => $"%{parts[i]}",
                             _ => $"%{parts[i]}%"
                         };
@@ -530,7 +530,7 @@ namespace SlideImageShow.Services
                         string pName = isInclude ? $"$incFn{i}" : $"$exFn{i}";
                         string pattern = settings.FileNameFilterMode switch
                         {
-                            "startswith" => $"{parts[i]}%",
+                            "startswith" => $"%{Path.DirectorySeparatorChar}{parts[i]}%",
                             "endswith" => $"%{parts[i]}",
                             _ => $"%{parts[i]}%"
                         };

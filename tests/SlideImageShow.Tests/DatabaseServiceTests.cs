@@ -54,6 +54,8 @@ namespace SlideImageShow.Tests
 
             Assert.Equal(new[] { meer, berg }, await Query(inA, s => s.IncludeFileNameParts = ["urlaub"]));
             Assert.Equal(new[] { fam }, await Query(inA, s => s.ExcludeFileNameParts = ["urlaub"]));
+            Assert.Equal(new[] { fam }, await Query(inA, s => { s.IncludeFileNameParts = ["fam"]; s.FileNameFilterMode = "startswith"; }));
+            Assert.Equal(new[] { fam }, await Query(inA, s => { s.ExcludeFileNameParts = ["urlaub"]; s.FileNameFilterMode = "startswith"; }));
             Assert.Equal(new[] { berg }, await Query(inA, s => { s.IncludeFileNameParts = ["berg.png"]; s.FileNameFilterMode = "endswith"; }));
             Assert.Equal(new[] { meer, fam }, await Query(inA, s => { s.ExcludeFileNameParts = ["berg.png"]; s.FileNameFilterMode = "endswith"; }));
 
