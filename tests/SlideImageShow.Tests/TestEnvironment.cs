@@ -1,3 +1,4 @@
+using System.IO;
 using System.Runtime.CompilerServices;
 
 namespace SlideImageShow.Tests
@@ -15,8 +16,9 @@ namespace SlideImageShow.Tests
         {
             Root = Path.Combine(Path.GetTempPath(), "SlideImageShow.Tests." + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            // GetFolderPath liefert unter Linux "" für Ordner, die nicht existieren – daher anlegen.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "config")).FullName);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Root, "data")).FullName);
         }
 
         /// <summary>Ein neuer, leerer Ordner unterhalb des Test-Stammordners.</summary>

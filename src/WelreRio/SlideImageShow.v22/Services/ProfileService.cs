@@ -84,6 +84,11 @@ namespace SlideImageShow.Services
             SaveSystemProfile(settings, "LastSettings");
         }
 
+        public void SaveDefaultProfile(AppSettings settings)
+        {
+            SaveSystemProfile(settings, "Default");
+        }
+
         private void SaveSystemProfile(AppSettings settings, string profileName)
         {
             if (string.IsNullOrWhiteSpace(profileName)) return;
