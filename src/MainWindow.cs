@@ -297,7 +297,7 @@ namespace SlideImageShow
         /// Diese Methode ist die zentrale Stelle für alle <b>manuellen</b>
         /// und <b>automatischen</b> "Neu-Scan"-Anforderungen.
         /// </summary>
-        public async Task RequestFullScanAndLiveUpdate()
+        public async Task RequestFullScanAndLiveUpdate(bool forceRescan = false)
         {
             lock (_scanLock)
             {
@@ -325,8 +325,7 @@ namespace SlideImageShow
                     await _player.ReplacePlaylistAsync(new List<long>());
                 });
 
-                _scanTask = Task.Run(async () => await UpdateAndApplyFiltersForScan(token), token);
-                await _scanTask;
+                _scanTask = Task.Run(async () => await UpdateAndApplyFiltersForScan(token, forceRescan), token);
             }
             finally
             {
@@ -335,9 +334,10 @@ namespace SlideImageShow
                     _isScanRestarting = false;
                 }
             }
+            await _scanTask; // erst nach dem Freigeben: eine neue Anforderung kann den laufenden Scan abbrechen und neu starten
         }
 
-        private async Task UpdateAndApplyFiltersForScan(CancellationToken token)
+        private async Task UpdateAndApplyFiltersForScan(CancellationToken token, bool forceRescan = false)
         {
             var (relevantFolders, effectiveSettings) = GetActiveScanConfiguration();
             if (!relevantFolders.Any())
@@ -353,7 +353,7 @@ namespace SlideImageShow
 
             await ScanService.LoadSlidesAsync(
                 effectiveSettings,
-                relevantFolders,
+                relevantFolders.ToList(), // Kopie: die Ordnerliste kann sich während des Scans ändern
                 effectiveSettings.IncludeSubfolders,
                 (batch) => { if (!token.IsCancellationRequested) RequestPlaylistUpdate(); },
                 () =>
@@ -405,7 +405,8 @@ namespace SlideImageShow
                              );
                         }
                     });
-                }
+                },
+                forceRescan
             );
         }
 
@@ -2065,12 +2066,9 @@ namespace SlideImageShow
 
             _player.OnShowNext += Player_OnShowNext;
             _player.OnStatus += UpdateStatus;
-            _player.OnProfileInSetChanged += async (profileName) =>
+            _player.OnProfileInSetChanged += (profileName) =>
             {
-                await this.Dispatcher.InvokeAsync(async () =>
-                {
-                    await ApplyUpdatedSettings(_settings);
-                });
+                this.Dispatcher.InvokeAsync(UpdateActiveStatusInfo);
             };
 
             _isLoadingSettings = false;
@@ -2126,8 +2124,14 @@ namespace SlideImageShow
             backgroundControl.SettingsChanged += SaveSettings;
             foldersControl.AddFolderClicked += () => AddFolder_Click(this, new RoutedEventArgs());
             foldersControl.RemoveFolderClicked += () => RemoveFolder_Click(this, new RoutedEventArgs());
-            foldersControl.RescanFoldersClicked += () => RequestFullScanAndLiveUpdate();
-            foldersControl.RawSupportChanged += () => RequestFullScanAndLiveUpdate();
+            foldersControl.RescanFoldersClicked += () => RequestFullScanAndLiveUpdate(forceRescan: true);
+            foldersControl.RawSupportChanged += () => RequestFullScanAndLiveUpdate(forceRescan: true);
+            foldersControl.IncludeSubfoldersChanged += () =>
+            {
+                _folderScanDebounceTimer.Stop();
+                _folderScanDebounceTimer.Interval = TimeSpan.FromMilliseconds(_settings.PreIndexDebounceTimeMs);
+                _folderScanDebounceTimer.Start();
+            };
             profilesControl.SaveProfileClicked += _profileUiManager.SaveProfile;
             profilesControl.LoadProfileClicked += async () => await _profileUiManager.LoadProfile();
             profilesControl.DeleteProfileClicked += _profileUiManager.DeleteProfile;
@@ -2203,6 +2207,8 @@ namespace SlideImageShow
                 defaultSettings.IsSetActive = false;
                 defaultSettings.ProfilesEnabled = false;
                 defaultSettings.IsSetsEnabled = false;
+                defaultSettings.GridCachePath = _settings.GridCachePath; // Der Cache-Ordner bleibt (wie beim Profil-Merge)
+                _settingsBeforeProfileOrSetLoad = defaultSettings; // Ein Zurücksetzen beim Abwählen der Profile stellt die Standardwerte her
 
                 // Wendet die geladenen Default-Einstellungen an.
                 await ApplyUpdatedSettings(defaultSettings, isRestoring: true);
@@ -2405,6 +2411,11 @@ namespace SlideImageShow
             }
 
             SaveSettings();
+
+            // Den globalen Zustand als Systemprofil "LastSettings" sichern (wie QuickSave aufgebaut).
+            var lastSettings = new AppSettings();
+            ProfileSettingsMapper.ApplyProfileSettings(_settingsBeforeProfileOrSetLoad, lastSettings);
+            _profileService.SaveLastSettingsProfile(lastSettings);
         }
 
         protected override void OnClosed(EventArgs e)

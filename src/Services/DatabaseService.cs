@@ -196,20 +196,23 @@ namespace SlideImageShow.Services
                 Action<List<string>, bool> addFilenameWhere = (parts, isInclude) =>
                 {
                     if (!parts.Any()) return;
+                    bool isNegated = settings.FileNameFilterMode == "doesnotcontain"; // "enthält nicht": LIKE/NOT LIKE und OR/AND getauscht
                     var fileClauses = new List<string>();
                     for (int i = 0; i < parts.Count; i++)
                     {
                         string pName = isInclude ? $"$incFn{i}" : $"$exFn{i}";
                         string pattern = settings.FileNameFilterMode switch
                         {
-                            "startswith" => $"%{Path.DirectorySeparatorChar}{parts[i]}%",
+                            "startswith" => $"{parts[i]}%",
                             "endswith" => $"%{parts[i]}",
                             _ => $"%{parts[i]}%"
                         };
-                        fileClauses.Add($"Path {(isInclude ? "LIKE" : "NOT LIKE")} {pName}");
+                        // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
+                        string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
+                        fileClauses.Add($"{column} {(isInclude != isNegated ? "LIKE" : "NOT LIKE")} {pName}");
                         parameters[pName] = pattern;
                     }
-                    string op = isInclude ? " OR " : " AND ";
+                    string op = isInclude != isNegated ? " OR " : " AND ";
                     whereClauses.Add($"({string.Join(op, fileClauses)})");
                 };
 
@@ -236,7 +239,7 @@ namespace SlideImageShow.Services
                     for (int i = 0; i < settings.ExcludeKeywords.Count; i++)
                     {
                         string pName = $"$exKw{i}";
-                        kwClauses.Add($"Keywords NOT LIKE {pName}");
+                        kwClauses.Add($"(Keywords IS NULL OR Keywords NOT LIKE {pName})");
                         parameters[pName] = $"%|{settings.ExcludeKeywords[i]}|%";
                     }
                     whereClauses.Add($"({string.Join(" AND ", kwClauses)})");
@@ -524,20 +527,23 @@ namespace SlideImageShow.Services
                 Action<List<string>, bool> addFilenameWhere = (parts, isInclude) =>
                 {
                     if (!parts.Any()) return;
+                    bool isNegated = settings.FileNameFilterMode == "doesnotcontain"; // "enthält nicht": LIKE/NOT LIKE und OR/AND getauscht
                     var fileClauses = new List<string>();
                     for (int i = 0; i < parts.Count; i++)
                     {
                         string pName = isInclude ? $"$incFn{i}" : $"$exFn{i}";
                         string pattern = settings.FileNameFilterMode switch
                         {
-                            "startswith" => $"%{Path.DirectorySeparatorChar}{parts[i]}%",
+                            "startswith" => $"{parts[i]}%",
                             "endswith" => $"%{parts[i]}",
                             _ => $"%{parts[i]}%"
                         };
-                        fileClauses.Add($"Path {(isInclude ? "LIKE" : "NOT LIKE")} {pName}");
+                        // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
+                        string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
+                        fileClauses.Add($"{column} {(isInclude != isNegated ? "LIKE" : "NOT LIKE")} {pName}");
                         parameters[pName] = pattern;
                     }
-                    string op = isInclude ? " OR " : " AND ";
+                    string op = isInclude != isNegated ? " OR " : " AND ";
                     whereClauses.Add($"({string.Join(op, fileClauses)})");
                 };
                 addFilenameWhere(settings.IncludeFileNameParts, true);

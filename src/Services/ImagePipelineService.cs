@@ -258,6 +258,10 @@ namespace SlideImageShow.Services
         /// </summary>
         private static (int Width, int Height) GetCellSize(int batchSize, double viewportWidth, double viewportHeight)
         {
+            // Mindestens die Pixelgröße des größten Bildschirms: die Hostgröße beim Start ist oft kleiner (Vorschau, noch nicht maximiert) und in geräteunabhängigen Einheiten.
+            var largestScreen = System.Windows.Forms.Screen.AllScreens.Select(s => s.Bounds).OrderByDescending(b => (long)b.Width * b.Height).FirstOrDefault();
+            viewportWidth = Math.Max(viewportWidth, largestScreen.Width);
+            viewportHeight = Math.Max(viewportHeight, largestScreen.Height);
             int columns = (int)Math.Ceiling(Math.Sqrt(batchSize));
             int rows = (int)Math.Ceiling((double)batchSize / columns);
             return ((int)Math.Max(0, viewportWidth / columns), (int)Math.Max(0, viewportHeight / rows));

@@ -113,6 +113,7 @@ namespace SlideImageShow.Services
             lock (_slidesLock)
             {
                 _slideIds = newSlideIds;
+                if (_isSetMode) return; // Im Set spielen die Playlists des Sets: Index und Pipeline bleiben
                 _currentIndex = -GetCellCountFromLayout(_currentSettings); // Start am Anfang: der nächste Schritt landet auf Index 0
                 _playedSessionCounter = 0;
                 // Der Pipeline mitteilen, dass die Playlist neu ist.
@@ -626,17 +627,18 @@ namespace SlideImageShow.Services
                 var cellCount = GetCellCountFromLayout(currentSettings); // Nutze den existierenden Helper
 
                 // Reduziere den Index um die Anzahl der Zellen
-                _currentIndex = (_currentIndex - 2 * cellCount + currentPlaylist.Count) % currentPlaylist.Count; // zwei Frames zurück, der Loop geht einen vor
+                var target = (_currentIndex - cellCount + currentPlaylist.Count) % currentPlaylist.Count; // ein Frame zurück, vom ersten auf das letzte
 
                 // Stelle sicher, dass der Index nicht negativ ist (wichtig bei Modulo mit negativen Zahlen)
-                if (_currentIndex < 0)
+                if (target < 0)
                 {
-                    _currentIndex += currentPlaylist.Count;
+                    target += currentPlaylist.Count;
                 }
+                _currentIndex = target - cellCount; // der Loop geht einen Frame vor (ein negativer Index ist erlaubt)
 
                 // Die Pipeline hat noch ein Frame (das des alten Index) vorbereitet.
                 // Wir müssen die Pipeline zurücksetzen, um sofort das korrekte neue Frame zu laden.
-                _pipelineService?.Reset(_currentIndex);
+                _pipelineService?.Reset(target);
             }
             this._isManualNavigation = true; // Setzt den Zustand, damit WaitImageDuration im nächsten Loop-Logik übersprungen wird
             _loopDelayCts?.Cancel();      // Bricht die aktuelle Wartezeit (im Grid die längste Wartezeit) ab

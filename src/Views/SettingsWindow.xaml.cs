@@ -59,16 +59,23 @@ namespace SlideImageShow.Views
 			SystemSettings.BugReportClicked += OnBugReportClicked;
 		}
 
+		private bool _isRefreshing;
+
 		public void RefreshData()
 		{
+			// Immer vom aktuellen Stand des Hauptfensters ausgehen, nicht von der Kopie beim Öffnen.
+			if (Owner is MainWindow main) UpdatedSettings.CopyFrom(main.CurrentSettings);
+			_isRefreshing = true;
 			foreach (var control in _settingsControls)
 			{
 				control.LoadSettings(UpdatedSettings);
 			}
+			_isRefreshing = false;
 		}
 
 		private async void OnSettingsChanged()
 		{
+			if (_isRefreshing) return; // Beim Laden der Controls keine halb geladenen Werte zurückschreiben
 			await ApplyChangesAsync();
 		}
 

@@ -42,20 +42,24 @@ namespace SlideImageShow.Tests
             long berg = await AddImage(a, "urlaub_berg.png", 300, 400, new[] { "Urlaub", "Berg" }, 2022);
             long fam = await AddImage(a, "familie.jpg", 300, 400, new[] { "Familie" }, 2021);
             long other = await AddImage(b, "urlaub_x.jpg", 400, 300, new[] { "Urlaub" });
+            long untagged = await AddImage(b, "ohne.jpg", 400, 300, new string[0]);
             var inA = new List<string> { a };
 
             // Stichwort-Filter unter einem Ordner: genau die passenden IDs (Ordner b bleibt außen vor)
             Assert.Equal(new[] { meer, berg }, await Query(inA, s => s.IncludeKeywords = ["Urlaub"]));
-            Assert.Equal(new[] { meer, berg, fam, other }, await Query(new List<string> { a, b }, s => { }));
+            Assert.Equal(new[] { meer, berg, fam, other, untagged }, await Query(new List<string> { a, b }, s => { }));
 
             Assert.Equal(new[] { meer, fam }, await Query(inA, s => s.IncludeKeywords = ["Meer", "Familie"]));
             Assert.Equal(new[] { berg }, await Query(inA, s => { s.IncludeKeywords = ["Urlaub", "Berg"]; s.IncludeKeywordsLogic = "AND"; }));
             Assert.Equal(new[] { meer, fam }, await Query(inA, s => s.ExcludeKeywords = ["Berg"]));
+            Assert.Equal(new[] { other, untagged }, await Query(new List<string> { b }, s => s.ExcludeKeywords = ["Berg"])); // ohne Stichwörter bleibt
 
             Assert.Equal(new[] { meer, berg }, await Query(inA, s => s.IncludeFileNameParts = ["urlaub"]));
             Assert.Equal(new[] { fam }, await Query(inA, s => s.ExcludeFileNameParts = ["urlaub"]));
             Assert.Equal(new[] { fam }, await Query(inA, s => { s.IncludeFileNameParts = ["fam"]; s.FileNameFilterMode = "startswith"; }));
             Assert.Equal(new[] { fam }, await Query(inA, s => { s.ExcludeFileNameParts = ["urlaub"]; s.FileNameFilterMode = "startswith"; }));
+            Assert.Equal(new[] { meer, berg, fam }, await Query(inA, s => { s.ExcludeFileNameParts = ["work"]; s.FileNameFilterMode = "startswith"; })); // Ordnernamen zählen nicht
+            Assert.Equal(new[] { fam }, await Query(inA, s => { s.IncludeFileNameParts = ["meer", "berg"]; s.FileNameFilterMode = "doesnotcontain"; }));
             Assert.Equal(new[] { berg }, await Query(inA, s => { s.IncludeFileNameParts = ["berg.png"]; s.FileNameFilterMode = "endswith"; }));
             Assert.Equal(new[] { meer, fam }, await Query(inA, s => { s.ExcludeFileNameParts = ["berg.png"]; s.FileNameFilterMode = "endswith"; }));
 

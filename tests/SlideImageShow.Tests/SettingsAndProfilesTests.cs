@@ -2,6 +2,8 @@ using System.IO;
 using SlideImageShow.Models;
 using SlideImageShow.Services;
 using SlideImageShow.Services.UIManager;
+using SlideImageShow.Views.Developer;
+using System.Text.Json;
 using Xunit;
 
 namespace SlideImageShow.Tests
@@ -79,6 +81,36 @@ namespace SlideImageShow.Tests
             Assert.False(current.Loop); // nicht im Profil → bleibt
             Assert.Equal(("/cache", "Global", false, "/y"), (current.GridCachePath, current.ProfileFolderMode, current.IsFiltersExpanded, current.LastFolderImporterPath));
             profiles.DeleteProfile("Teil");
+
+            // Ablauf von ProfileUIManager.SaveProfile: neues AppSettings + Mapper; die Werte der Blöcke kommen zurück, die app-weiten bleiben
+            var blocks = new AppSettings
+            {
+                FileNameFilterMode = "startswith", IncludeFileNameParts = ["urlaub"], ExcludeFileTypes = [".png"], EnableRawSupport = true,
+                ShowActiveEffect = true, DynamicLayoutImageCount = 16, CollageRowHeight = 300, GridAnimationMode = "Simultaneous", SelectedTransitionGroup = "Sanft"
+            };
+            var toSave = new AppSettings();
+            ProfileSettingsMapper.ApplyProfileSettings(blocks, toSave);
+            profiles.SaveUserProfile(toSave, "Bloecke");
+            var app = new AppSettings { AlwaysOnTop = true, HideCursor = true, IsMouseWheelNavigationEnabled = false, RememberSettings = false, GridModeBlockedTransitions = ["Iris"] };
+            (loaded, json) = profiles.LoadProfile("Bloecke");
+            ProfileMerger.MergeProfileOverCurrentSettings(app, loaded!, json);
+
+            Assert.Equal(("startswith", true, true, 16, 300, "Simultaneous", "Sanft"),
+                (app.FileNameFilterMode, app.EnableRawSupport, app.ShowActiveEffect, app.DynamicLayoutImageCount, app.CollageRowHeight, app.GridAnimationMode, app.SelectedTransitionGroup));
+            Assert.Equal(new[] { "urlaub", ".png" }, app.IncludeFileNameParts.Concat(app.ExcludeFileTypes));
+            Assert.Equal((true, true, false, false), (app.AlwaysOnTop, app.HideCursor, app.IsMouseWheelNavigationEnabled, app.RememberSettings));
+            Assert.Equal(new[] { "Iris" }, app.GridModeBlockedTransitions);
+            profiles.DeleteProfile("Bloecke");
+        }
+
+        [Fact]
+        public void DeveloperMode_ExportOfAllListedSettingsSucceeds()
+        {
+            // Alle Zeilen sind vorausgewählt; nur beschreibbare Eigenschaften dürfen gelistet sein.
+            var viewModel = new DeveloperModeViewModel(new AppSettings { ImageDuration = 12 });
+            var exported = JsonSerializer.Deserialize<AppSettings>(viewModel.GetExportProfileAsJson())!;
+            Assert.Equal((12.0, viewModel.ExportProfileName), (exported.ImageDuration, exported.ProfileName));
+            Assert.NotEqual("Keine Beschreibung verfügbar.", viewModel.ExportableSettings.Single(s => s.Name == nameof(AppSettings.ImageDuration)).Description);
         }
     }
 }

@@ -66,6 +66,9 @@ namespace SlideImageShow.Tests
             var keys = neutral.Cast<DictionaryEntry>().Select(e => (string)e.Key).ToList();
 
             Assert.NotEmpty(keys);
+            // Jede Einstellungsbeschreibung der Designer-Klasse steht in der Datei (Entwicklermodus: Standardbelegung und Export).
+            foreach (var prop in typeof(Strings).GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.Name.StartsWith("SettingDesc_")))
+                Assert.Contains(prop.Name, keys);
             Assert.Equal(keys.Count, english.Cast<DictionaryEntry>().Count());
             foreach (var key in keys)
             {

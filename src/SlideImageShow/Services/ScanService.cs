@@ -220,13 +220,15 @@ namespace SlideImageShow.Services
             Action onScanCompleted,
             CancellationToken token,
             PersistentGridCacheService persistentGridCacheService,
-            Action<ScanProgressReport>? onProgressReported = null)
+            Action<ScanProgressReport>? onProgressReported = null,
+            bool forceRescan = false)
         {
             LogService.LogFolderScan($"Scan gestartet für {folders.Count()} Ordner. Unterordner: {includeSubfolders}.");
             _db ??= new DatabaseService();
             _tempPreviewCache.Clear();
 
-            var (isCacheHit, cachedSlides) = await _db.TryLoadSlidesFromCacheAsync(folders, includeSubfolders);
+            // "Neu einlesen" und RAW-Umschaltung: ohne Cache-Prüfung direkt ins Dateisystem
+            var (isCacheHit, cachedSlides) = forceRescan ? (false, new List<SlideItem>()) : await _db.TryLoadSlidesFromCacheAsync(folders, includeSubfolders);
 
             if (isCacheHit && cachedSlides.Any())
             {
@@ -517,7 +519,7 @@ namespace SlideImageShow.Services
                 var subIfd = directories.OfType<ExifSubIfdDirectory>().FirstOrDefault();
                 var ifd0 = directories.OfType<ExifIfd0Directory>().FirstOrDefault();
 
-                shotDate ??= subIfd?.GetDateTime(ExifDirectoryBase.TagDateTimeOriginal);
+                if (shotDate == null && subIfd != null && subIfd.TryGetDateTime(ExifDirectoryBase.TagDateTimeOriginal, out var dateTimeOriginal)) shotDate = dateTimeOriginal;
                 camera ??= ifd0?.GetDescription(ExifDirectoryBase.TagModel);
                 lens ??= directories.SelectMany(d => d.Tags).FirstOrDefault(t => t.Name.ToLower().Contains("lens"))?.Description;
                 focal ??= subIfd?.GetDescription(ExifDirectoryBase.TagFocalLength);

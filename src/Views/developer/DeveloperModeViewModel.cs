@@ -252,7 +252,7 @@ namespace SlideImageShow.Views.Developer
 
             var settingsProperties = typeof(AppSettings)
                 .GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => !skippedProperties.Contains(p.Name) && !p.Name.StartsWith("Is"))
+                .Where(p => p.CanWrite && !skippedProperties.Contains(p.Name) && !p.Name.StartsWith("Is"))
                 .OrderBy(p => p.Name);
 
             foreach (var prop in settingsProperties)

@@ -321,7 +321,7 @@ public partial class SlideStage : UserControl, ITransitionHost
         ExifOverlay.Visibility = showExifOverlay ? Visibility.Visible : Visibility.Collapsed;
         if (showExifOverlay)
         {
-            ExifDateText.Text = settings.ShowDate && item.Taken.HasValue ? $"Datum: {item.Taken:yyyy-MM-dd HH:mm:ss}" : "";
+            ExifDateText.Text = settings.ShowDate && item.Taken.HasValue ? $"Datum: {item.Taken.Value.ToLocalTime():yyyy-MM-dd HH:mm:ss}" : "";
             ExifCameraText.Text = settings.ShowCamera && !string.IsNullOrEmpty(item.Camera) ? $"Kamera: {item.Camera}" : "";
             ExifLensText.Text = settings.ShowLens && !string.IsNullOrWhiteSpace(item.Lens) ? $"Objektiv: {item.Lens}" : "";
             ExifFocalText.Text = settings.ShowFocal && !string.IsNullOrEmpty(item.FocalLength) ? $"Brennweite: {item.FocalLength}" : "";
@@ -509,7 +509,7 @@ public partial class SlideStage : UserControl, ITransitionHost
             }
 
             // 5. Den neuen Container zum Stage hinzufügen
-            StageRoot.Children.Add(_multiImageContainer);
+            StageRoot.Children.Insert(StageRoot.Children.IndexOf(NextImage) + 1, _multiImageContainer); // unter den Einblendungen
         }
     }
 

@@ -35,7 +35,12 @@ namespace SlideImageShow.Services.UIManager
                     nameof(AppSettings.IsTransitionsAndTimesExpanded),
                     nameof(AppSettings.IsProfilesExpanded),
                     nameof(AppSettings.IsSetsExpanded),
-                    nameof(AppSettings.LastFolderImporterPath)
+                    nameof(AppSettings.LastFolderImporterPath),
+                    nameof(AppSettings.GridModeBlockedTransitions),
+                    nameof(AppSettings.AlwaysOnTop),
+                    nameof(AppSettings.HideCursor),
+                    nameof(AppSettings.IsMouseWheelNavigationEnabled),
+                    nameof(AppSettings.RememberSettings)
                 };
 
                 // Alle Properties von AppSettings durchgehen

@@ -20,6 +20,7 @@ namespace SlideImageShow.Services.UIManager
             // --- Folders & Subfolders ---
             target.Folders = new List<string>(source.Folders);
             target.IncludeSubfolders = source.IncludeSubfolders;
+            target.EnableRawSupport = source.EnableRawSupport;
 
             // --- Background ---
             target.BackgroundMode = source.BackgroundMode;
@@ -55,6 +56,9 @@ namespace SlideImageShow.Services.UIManager
             target.GridCustomAspectRatio = source.GridCustomAspectRatio;
             target.GridFadeDurationSec = source.GridFadeDurationSec;
             target.GridFadeDelayMs = source.GridFadeDelayMs;
+            target.DynamicLayoutImageCount = source.DynamicLayoutImageCount;
+            target.CollageRowHeight = source.CollageRowHeight;
+            target.GridAnimationMode = source.GridAnimationMode;
 
             // --- Transition & Effects ---
             target.Transition = source.Transition;
@@ -63,6 +67,7 @@ namespace SlideImageShow.Services.UIManager
             target.TransitionDuration = source.TransitionDuration;
             target.CombineEffects = source.CombineEffects;
             target.EffectOrder = source.EffectOrder;
+            target.SelectedTransitionGroup = source.SelectedTransitionGroup;
 
             // --- Sorting ---
             target.SortOrder = source.SortOrder;
@@ -82,12 +87,19 @@ namespace SlideImageShow.Services.UIManager
             target.ShowPlayedCount = source.ShowPlayedCount;
             target.ShowRemainingCount = source.ShowRemainingCount;
             target.ShowLoopCount = source.ShowLoopCount;
+            target.ShowActiveEffect = source.ShowActiveEffect;
 
             // --- Keywords/Filter --- 
             target.IncludeKeywords = new List<string>(source.IncludeKeywords);
             target.ExcludeKeywords = new List<string>(source.ExcludeKeywords);
             target.IncludeKeywordsLogic = source.IncludeKeywordsLogic;
             target.ImageFormatFilter = source.ImageFormatFilter;
+            target.FileNameFilter = source.FileNameFilter;
+            target.FileNameFilterMode = source.FileNameFilterMode;
+            target.IncludeFileNameParts = new List<string>(source.IncludeFileNameParts);
+            target.ExcludeFileNameParts = new List<string>(source.ExcludeFileNameParts);
+            target.IncludeFileTypes = new List<string>(source.IncludeFileTypes);
+            target.ExcludeFileTypes = new List<string>(source.ExcludeFileTypes);
         }
     }
 }

@@ -332,8 +332,6 @@ namespace SlideImageShow.Services.UIManager
 
         public void UpdateQuickSave()
         {
-            if (_mainWindow.ProfilesControl.EnableProfilesCheck?.IsChecked == true) return;
-
             _mainWindow.SaveSettings();
 
             var settingsToSave = new AppSettings();

@@ -15,6 +15,7 @@ namespace SlideImageShow.Views.MainWindowControls
         public event Action? RescanFoldersClicked;
 
         public event Action? RawSupportChanged;
+        public event Action? IncludeSubfoldersChanged;
 
         /// <summary>
         /// Gibt die ListBox-Instanz der Ordnerliste frei.
@@ -56,8 +57,8 @@ namespace SlideImageShow.Views.MainWindowControls
 
         public void SubscribeToChangeEvents(Action saveAction)
         {
-            IncludeSubfoldersCheck.Checked += (s, e) => saveAction();
-            IncludeSubfoldersCheck.Unchecked += (s, e) => saveAction();
+            IncludeSubfoldersCheck.Checked += (s, e) => { saveAction(); IncludeSubfoldersChanged?.Invoke(); };
+            IncludeSubfoldersCheck.Unchecked += (s, e) => { saveAction(); IncludeSubfoldersChanged?.Invoke(); };
 
             // Event für Raw-Support
             EnableRawSupportCheck.Checked += (s, e) => { saveAction(); RawSupportChanged?.Invoke(); };
