@@ -197,6 +197,8 @@ namespace SlideImageShow.Services
                 {
                     if (!parts.Any()) return;
                     bool isNegated = settings.FileNameFilterMode == "doesnotcontain"; // "enthält nicht": LIKE/NOT LIKE und OR/AND getauscht
+                    // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
+                    string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
                     var fileClauses = new List<string>();
                     for (int i = 0; i < parts.Count; i++)
                     {
@@ -207,8 +209,6 @@ namespace SlideImageShow.Services
                             "endswith" => $"%{parts[i]}",
                             _ => $"%{parts[i]}%"
                         };
-                        // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
-                        string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
                         fileClauses.Add($"{column} {(isInclude != isNegated ? "LIKE" : "NOT LIKE")} {pName}");
                         parameters[pName] = pattern;
                     }
@@ -528,6 +528,8 @@ namespace SlideImageShow.Services
                 {
                     if (!parts.Any()) return;
                     bool isNegated = settings.FileNameFilterMode == "doesnotcontain"; // "enthält nicht": LIKE/NOT LIKE und OR/AND getauscht
+                    // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
+                    string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
                     var fileClauses = new List<string>();
                     for (int i = 0; i < parts.Count; i++)
                     {
@@ -538,8 +540,6 @@ namespace SlideImageShow.Services
                             "endswith" => $"%{parts[i]}",
                             _ => $"%{parts[i]}%"
                         };
-                        // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
-                        string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
                         fileClauses.Add($"{column} {(isInclude != isNegated ? "LIKE" : "NOT LIKE")} {pName}");
                         parameters[pName] = pattern;
                     }
