@@ -102,6 +102,13 @@ namespace SlideImageShow.Services
         }
 
         /// <summary>
+        /// LIKE-Muster für alle Pfade unterhalb eines Ordners: Präfix mit abschließendem Trennzeichen
+        /// (kein Treffer in Nachbarordnern gleichen Namensanfangs), '%' und '_' im Ordnernamen maskiert (ESCAPE '!').
+        /// </summary>
+        private static string FolderLikePattern(string folder) =>
+            (folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + "%";
+
+        /// <summary>
         /// Prüft, ob zu den angegebenen Ordnern ein Cache existiert.
         /// Wenn ja, wird jedes einzelne Bild aus dem Cache gegen das Dateisystem (Existenz, Größe, Änderungszeit) geprüft.
         /// Nur wenn ALLE Bilder im Cache noch exakt so im System existieren, wird der Cache akzeptiert.
@@ -187,8 +194,9 @@ namespace SlideImageShow.Services
                 for (int i = 0; i < folders.Count; i++)
                 {
                     string pName = $"$p{i}";
-                    folderClauses.Add($"Path LIKE {pName}");
-                    parameters[pName] = $"{folders[i]}%"; // Ordner-Pfad-Präfix
+                    // ohne Unterordner: nur Pfade ohne weiteres Trennzeichen nach dem Ordner-Präfix
+                    folderClauses.Add(includeSubfolders ? $"Path LIKE {pName} ESCAPE '!'" : $"(Path LIKE {pName} ESCAPE '!' AND Path NOT LIKE {pName} || '{Path.DirectorySeparatorChar}%' ESCAPE '!')");
+                    parameters[pName] = FolderLikePattern(folders[i]); // Ordner-Pfad-Präfix
                 }
                 if (folderClauses.Any()) whereClauses.Add($"({string.Join(" OR ", folderClauses)})");
 
@@ -301,8 +309,8 @@ namespace SlideImageShow.Services
                     "Aufnahmezeit" => settings.SortDirection == "Absteigend" ? "ORDER BY Taken DESC" : "ORDER BY Taken ASC",
                     "Ordner" => settings.SortDirection == "Absteigend" ? "ORDER BY Path DESC" : "ORDER BY Path ASC",
                     "Bildname" => settings.SortDirection == "Absteigend"
-                        ? "ORDER BY SUBSTR(Path, INSTR(Path, '\\') + 1) DESC"
-                        : "ORDER BY SUBSTR(Path, INSTR(Path, '\\') + 1) ASC",
+                        ? $"ORDER BY substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1) DESC" // Dateiname nach dem letzten Trennzeichen
+                        : $"ORDER BY substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1) ASC",
                     "Zufällig" => "ORDER BY RANDOM()",
                     _ => "ORDER BY LastModified " + (settings.SortDirection == "Absteigend" ? "DESC" : "ASC") // Erstelldatum
                 };
@@ -472,8 +480,8 @@ namespace SlideImageShow.Services
                 for (int i = 0; i < folders.Count; i++)
                 {
                     string pName = $"$p{i}";
-                    folderClauses.Add($"Path LIKE {pName}");
-                    cmd.Parameters.AddWithValue(pName, $"{folders[i]}%");
+                    folderClauses.Add($"Path LIKE {pName} ESCAPE '!'");
+                    cmd.Parameters.AddWithValue(pName, FolderLikePattern(folders[i]));
                 }
 
                 cmd.CommandText = $"SELECT Keywords FROM Images WHERE ({string.Join(" OR ", folderClauses)}) AND Keywords IS NOT NULL";
@@ -518,8 +526,8 @@ namespace SlideImageShow.Services
                 for (int i = 0; i < folders.Count; i++)
                 {
                     string pName = $"$p{i}";
-                    folderClauses.Add($"Path LIKE {pName}");
-                    parameters[pName] = $"{folders[i]}%";
+                    folderClauses.Add(settings.IncludeSubfolders ? $"Path LIKE {pName} ESCAPE '!'" : $"(Path LIKE {pName} ESCAPE '!' AND Path NOT LIKE {pName} || '{Path.DirectorySeparatorChar}%' ESCAPE '!')");
+                    parameters[pName] = FolderLikePattern(folders[i]);
                 }
                 if (folderClauses.Any()) whereClauses.Add($"({string.Join(" OR ", folderClauses)})");
 

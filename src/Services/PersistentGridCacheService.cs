@@ -56,7 +56,7 @@ namespace SlideImageShow.Services
                 _cts?.Cancel();
                 try
                 {
-                    _processingTask?.Wait(TimeSpan.FromMilliseconds(500));
+                    _processingTask?.Wait(); // bis der Hintergrundprozess wirklich endet: sonst liefe er neben dem nächsten Start weiter
                 }
                 catch (TaskCanceledException) { } // Dies ist bei der Stornierung zu erwarten
                 catch (AggregateException ex) when (ex.InnerExceptions.All(e => e is TaskCanceledException)) { }
@@ -171,8 +171,6 @@ namespace SlideImageShow.Services
 
         private async Task ProcessQueueAsync(CancellationToken token)
         {
-            Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
-
             while (!token.IsCancellationRequested)
             {
                 if (_imageQueue.IsEmpty)
@@ -194,6 +192,7 @@ namespace SlideImageShow.Services
 
                 try
                 {
+                    if (string.IsNullOrEmpty(_settings.GridCachePath)) continue; // ohne Cache-Ordner kein Cache (wie in GetCachedImagePath)
                     var slideItem = await _databaseService.GetSlideItemByIdAsync(imageId);
                     if (slideItem == null || !File.Exists(slideItem.Path))
                     {
@@ -202,6 +201,7 @@ namespace SlideImageShow.Services
                     }
 
                     var originalFile = new FileInfo(slideItem.Path);
+                    Thread.CurrentThread.Priority = ThreadPriority.BelowNormal; // nur das Kodieren (ohne await) läuft gedrosselt, siehe finally
 
                     foreach (var targetWidth in TargetWidths)
                     {
@@ -258,6 +258,7 @@ namespace SlideImageShow.Services
                 }
                 finally
                 {
+                    Thread.CurrentThread.Priority = ThreadPriority.Normal; // Pool-Thread nicht gedrosselt zurückgeben
                     ProgressChanged?.Invoke(_imageQueue.Count, _totalItemsQueued, cachesUpdated);
                 }
             }

@@ -24,11 +24,11 @@ namespace SlideImageShow.Tests
             return (await _db.GetSlideItemByPathAsync(path))!.Id;
         }
 
-        private async Task<List<long>> Query(List<string> folders, Action<AppSettings> filter, bool sorted = false)
+        private async Task<List<long>> Query(List<string> folders, Action<AppSettings> filter, bool sorted = false, bool includeSubfolders = true)
         {
             var settings = new AppSettings();
             filter(settings);
-            var (ids, total) = await _db.GetFilteredSlideIdsAsync(settings, folders, true);
+            var (ids, total) = await _db.GetFilteredSlideIdsAsync(settings, folders, includeSubfolders);
             Assert.Equal(ids.Count, total);
             return sorted ? ids : ids.OrderBy(i => i).ToList();
         }
@@ -71,6 +71,16 @@ namespace SlideImageShow.Tests
 
             Assert.Equal(new[] { berg, fam, meer }, await Query(inA, s => { s.SortOrder = "Aufnahmezeit"; s.SortDirection = "Absteigend"; }, sorted: true));
             Assert.Equal(new[] { fam, berg, meer }, await Query(inA, s => { s.SortOrder = "Ordner"; s.SortDirection = "Aufsteigend"; }, sorted: true));
+            Assert.Equal(new[] { fam, untagged, berg, meer, other }, await Query(new List<string> { a, b }, s => { s.SortOrder = "Bildname"; s.SortDirection = "Aufsteigend"; }, sorted: true));
+
+            // Ordner-Präfix: Unterordner nur mit "Unterordner einbeziehen", Nachbarordner mit gleichem Namensanfang ('_' ist kein Platzhalter) nie
+            var parent = TestEnvironment.NewFolder();
+            var c = Directory.CreateDirectory(Path.Combine(parent, "bild_1")).FullName;
+            long top = await AddImage(c, "oben.jpg", 400, 300, []);
+            long sub = await AddImage(Directory.CreateDirectory(Path.Combine(c, "sub")).FullName, "unten.jpg", 400, 300, []);
+            await AddImage(Directory.CreateDirectory(Path.Combine(parent, "bildx10")).FullName, "nachbar.jpg", 400, 300, []);
+            Assert.Equal(new[] { top, sub }, await Query(new List<string> { c }, s => { }));
+            Assert.Equal(new[] { top }, await Query(new List<string> { c }, s => { }, includeSubfolders: false));
         }
 
         [Fact]
@@ -80,8 +90,9 @@ namespace SlideImageShow.Tests
             await AddImage(a, "quer.jpg", 400, 300, new[] { "Meer", "Urlaub" });
             await AddImage(a, "hoch.jpg", 300, 400, new[] { "Berg" });
             await AddImage(TestEnvironment.NewFolder(), "fremd.jpg", 400, 300, new[] { "Fremd" });
+            await AddImage(Directory.CreateDirectory(Path.Combine(a, "sub")).FullName, "unten.jpg", 400, 300, new[] { "Unten" });
 
-            var settings = new AppSettings { ImageFormatFilter = "Querformat" };
+            var settings = new AppSettings { ImageFormatFilter = "Querformat", IncludeSubfolders = false };
             Assert.Equal(new[] { "Meer", "Urlaub" }, await _db.GetContextualKeywordsAsync(settings, new List<string> { a }));
         }
 

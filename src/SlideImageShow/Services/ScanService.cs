@@ -147,12 +147,16 @@ namespace SlideImageShow.Services
                     var bytes = File.ReadAllBytes(xmpPath);
                     if (ps.Length == 3)
                     {
-                        // Extract(byte[] data, int start, int length)
-                        mi.Invoke(reader, new object[] { bytes, 0, bytes.Length });
-                        // XML-Fallback zusätzlich anhängen
-                        var props = ParseXmpXmlProperties(xmpPath);
-                        if (props.Count > 0)
-                            AddXmpDirectoryFromProperties(dirs, props);
+                        // Extract(byte[] data, int start, int length) liefert das gelesene XmpDirectory zurück
+                        if (mi.Invoke(reader, new object[] { bytes, 0, bytes.Length }) is XmpDirectory xmpDirectory)
+                            dirs.Add(xmpDirectory);
+                        // XML-Fallback nur, wenn die native Extraktion nichts liefert
+                        if (!dirs.OfType<XmpDirectory>().Any(d => d.GetXmpProperties().Count > 0))
+                        {
+                            var props = ParseXmpXmlProperties(xmpPath);
+                            if (props.Count > 0)
+                                AddXmpDirectoryFromProperties(dirs, props);
+                        }
                     }
                     else if (ps.Length == 4)
                     {
@@ -256,7 +260,7 @@ namespace SlideImageShow.Services
                 onProgressReported?.Invoke(new ScanProgressReport(ScanType.FromFileSystem, -1, 0, 0, 0));
 
                 var allFiles = GetAccessibleFiles(folders, includeSubfolders, token, settings.EnableRawSupport);
-                var fileEnumerator = allFiles.GetEnumerator();
+                using var fileEnumerator = allFiles.GetEnumerator();
 
                 LogService.LogFolderScan("Dateiliste wird erstellt...");
 
@@ -294,57 +298,61 @@ namespace SlideImageShow.Services
                         MaxDegreeOfParallelism = settings.MaxScanParallelism
                     };
 
-                    Parallel.ForEach(fileBatch, parallelOptions, file =>
+                    try
                     {
-                        LogService.LogFolderScan($"Beginne Verarbeitung von: {file}");
-                        try
+                        Parallel.ForEach(fileBatch, parallelOptions, file =>
                         {
-                            SlideItem slideItem;
-                            byte[]? thumbnailBytes = null;
-
-                            string ext = Path.GetExtension(file).ToLowerInvariant();
-
-                            var rawExts = new HashSet<string> { ".cr2", ".cr3", ".nef", ".arw", ".orf", ".raf", ".dng", ".rw2" };
-
-                            if (settings.EnableRawSupport && rawExts.Contains(ext))
+                            LogService.LogFolderScan($"Beginne Verarbeitung von: {file}");
+                            try
                             {
-                                LogService.LogFolderScan($" -> RAW-Modus für '{file}'.");
-                                (slideItem, thumbnailBytes) = ReadRawDataWithPreview(file);
-                            }
-                            else
-                            {
-                                LogService.LogFolderScan($" -> Standard-Modus für '{file}'.");
-                                var fileInfo = new FileInfo(file);
-                                var (width, height) = ReadPixelSizeFast(file);
-                                var (shotDate, camera, lens, focal, keywords, orientation) = ReadMetadataSafe(file);
+                                SlideItem slideItem;
+                                byte[]? thumbnailBytes = null;
 
-                                slideItem = new SlideItem
+                                string ext = Path.GetExtension(file).ToLowerInvariant();
+
+                                var rawExts = new HashSet<string> { ".cr2", ".cr3", ".nef", ".arw", ".orf", ".raf", ".dng", ".rw2" };
+
+                                if (settings.EnableRawSupport && rawExts.Contains(ext))
                                 {
-                                    Path = file,
-                                    FileSizeBytes = fileInfo.Length,
-                                    PixelSize = (width, height),
-                                    Taken = shotDate,
-                                    Camera = camera,
-                                    Lens = lens,
-                                    FocalLength = focal,
-                                    Keywords = keywords ?? new List<string>(),
-                                    Orientation = orientation
-                                };
+                                    LogService.LogFolderScan($" -> RAW-Modus für '{file}'.");
+                                    (slideItem, thumbnailBytes) = ReadRawDataWithPreview(file);
+                                }
+                                else
+                                {
+                                    LogService.LogFolderScan($" -> Standard-Modus für '{file}'.");
+                                    var fileInfo = new FileInfo(file);
+                                    var (width, height) = ReadPixelSizeFast(file);
+                                    var (shotDate, camera, lens, focal, keywords, orientation) = ReadMetadataSafe(file);
+
+                                    slideItem = new SlideItem
+                                    {
+                                        Path = file,
+                                        FileSizeBytes = fileInfo.Length,
+                                        PixelSize = (width, height),
+                                        Taken = shotDate,
+                                        Camera = camera,
+                                        Lens = lens,
+                                        FocalLength = focal,
+                                        Keywords = keywords ?? new List<string>(),
+                                        Orientation = orientation
+                                    };
+                                }
+
+                                LogService.LogFolderScan($" -> Metadaten für '{file}' extrahiert: Kamera='{slideItem.Camera}', Datum='{slideItem.Taken}', Keywords='{string.Join(",", slideItem.Keywords)}'");
+
+                                slideItemBatch.Add(slideItem);
+
+                                if (thumbnailBytes != null)
+                                    _tempPreviewCache.TryAdd(slideItem.Path, thumbnailBytes);
                             }
-
-                            LogService.LogFolderScan($" -> Metadaten für '{file}' extrahiert: Kamera='{slideItem.Camera}', Datum='{slideItem.Taken}', Keywords='{string.Join(",", slideItem.Keywords)}'");
-
-                            slideItemBatch.Add(slideItem);
-
-                            if (thumbnailBytes != null)
-                                _tempPreviewCache.TryAdd(slideItem.Path, thumbnailBytes);
-                        }
-                        catch (Exception ex)
-                        {
-                            LogService.LogFolderScan($"FEHLER bei der Verarbeitung der Datei '{file}': {ex.Message}");
-                            LogService.WriteError($"Fehler bei Datei: {ex.Message}", file);
-                        }
-                    });
+                            catch (Exception ex)
+                            {
+                                LogService.LogFolderScan($"FEHLER bei der Verarbeitung der Datei '{file}': {ex.Message}");
+                                LogService.WriteError($"Fehler bei Datei: {ex.Message}", file);
+                            }
+                        });
+                    }
+                    catch (OperationCanceledException) { } // Abbruch während des Batches: wird direkt darunter geordnet beendet
 
                     if (token.IsCancellationRequested)
                     {
@@ -380,7 +388,7 @@ namespace SlideImageShow.Services
 
                     if (currentBatchSize == LargeBatchSize && settings.ScanInterBatchDelayMs > 0)
                     {
-                        await Task.Delay(settings.ScanInterBatchDelayMs, token);
+                        await Task.Delay(settings.ScanInterBatchDelayMs, token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing); // Abbruch: Schleife endet geordnet
                     }
                 }
 
@@ -485,7 +493,9 @@ namespace SlideImageShow.Services
 
                     if (xmpProperties is not null && xmpProperties.Count > 0)
                     {
-                        if (xmpProperties.TryGetValue("dc:subject", out var xmpKeywords) && !string.IsNullOrWhiteSpace(xmpKeywords))
+                        // nativ je Eintrag "dc:subject[1]", "dc:subject[2]" ...; im XML-Fallback ein Wert "dc:subject"
+                        var xmpKeywords = string.Join(", ", xmpProperties.Where(p => p.Key == "dc:subject" || p.Key.StartsWith("dc:subject[")).Select(p => p.Value));
+                        if (!string.IsNullOrWhiteSpace(xmpKeywords))
                         {
                             keywords.AddRange(xmpKeywords.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
                             LogService.LogFolderScan($" -> XMP-Stichwörter (via Properties): {xmpKeywords}");
@@ -498,8 +508,10 @@ namespace SlideImageShow.Services
                     }
                     else
                     {
-                        // XML-Fallback
-                        var props = ParseXmpXmlProperties(xmpPath);
+                        // XML-Fallback (eine fehlerhafte XMP-Datei hat ExtractXmp bereits protokolliert; EXIF/IPTC werden trotzdem gelesen)
+                        Dictionary<string, string> props;
+                        try { props = ParseXmpXmlProperties(xmpPath); }
+                        catch (Exception) { props = new Dictionary<string, string>(); }
                         if (props.TryGetValue("dc:subject", out var xmpKeywords2) && !string.IsNullOrWhiteSpace(xmpKeywords2))
                         {
                             keywords.AddRange(xmpKeywords2.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
@@ -514,7 +526,14 @@ namespace SlideImageShow.Services
                 }
 
                 // 2) EXIF / IPTC aus dem Bild lesen
-                var directories = ImageMetadataReader.ReadMetadata(path);
+                IReadOnlyList<Directory> directories;
+                try { directories = ImageMetadataReader.ReadMetadata(path); }
+                catch (Exception ex)
+                {
+                    // Format vom Metadatenleser abgelehnt: die XMP-Daten bleiben erhalten
+                    LogService.WriteError($"Metadatenanalyse fehlgeschlagen: {ex.Message}", path);
+                    directories = new List<Directory>();
+                }
 
                 var subIfd = directories.OfType<ExifSubIfdDirectory>().FirstOrDefault();
                 var ifd0 = directories.OfType<ExifIfd0Directory>().FirstOrDefault();
