@@ -183,8 +183,9 @@ namespace SlideImageShow.Views
 		{
 			try
 			{
-				var searcher = new ManagementObjectSearcher($"SELECT {wmiProperty} FROM {wmiClass}");
-				var managementObject = searcher.Get().OfType<ManagementObject>().FirstOrDefault();
+				using var searcher = new ManagementObjectSearcher($"SELECT {wmiProperty} FROM {wmiClass}");
+				using var results = searcher.Get();
+				var managementObject = results.OfType<ManagementObject>().FirstOrDefault();
 				return managementObject?[wmiProperty]?.ToString()?.Trim() ?? "Nicht lesbar";
 			}
 			catch
@@ -197,8 +198,9 @@ namespace SlideImageShow.Views
 		{
 			try
 			{
-				var searcher = new ManagementObjectSearcher("SELECT TotalPhysicalMemory FROM Win32_ComputerSystem");
-				var managementObject = searcher.Get().OfType<ManagementObject>().FirstOrDefault();
+				using var searcher = new ManagementObjectSearcher("SELECT TotalPhysicalMemory FROM Win32_ComputerSystem");
+				using var results = searcher.Get();
+				var managementObject = results.OfType<ManagementObject>().FirstOrDefault();
 				if (managementObject is not null)
 				{
 					if (ulong.TryParse(managementObject["TotalPhysicalMemory"]?.ToString(), out ulong totalMemoryBytes))

@@ -111,6 +111,10 @@ namespace SlideImageShow.Tests
             var exported = JsonSerializer.Deserialize<AppSettings>(viewModel.GetExportProfileAsJson())!;
             Assert.Equal((12.0, viewModel.ExportProfileName), (exported.ImageDuration, exported.ProfileName));
             Assert.NotEqual("Keine Beschreibung verfügbar.", viewModel.ExportableSettings.Single(s => s.Name == nameof(AppSettings.ImageDuration)).Description);
+
+            // Einstellungen mit Nullable-Werttyp nehmen eine Eingabe an
+            var nullableSetting = new EditableSettingViewModel(typeof(Task).GetProperty(nameof(Task.CurrentId))!, null) { Value = "5" };
+            Assert.Equal(5, nullableSetting.Value);
         }
     }
 }

@@ -119,7 +119,7 @@ namespace SlideImageShow.Views.Dialogs
         public async Task SelectAndExpandPath(string path, Action<DirectoryItemViewModel> bringIntoViewAction)
         {
             if (string.IsNullOrEmpty(path) || !Directory.Exists(path)) return;
-            var rootDir = RootDirectories.FirstOrDefault(d => path.StartsWith(d.FullPath, StringComparison.OrdinalIgnoreCase));
+            var rootDir = RootDirectories.FirstOrDefault(d => (path + Path.DirectorySeparatorChar).StartsWith(d.FullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
             if (rootDir == null) return;
 
             var relativeParts = path.Substring(rootDir.FullPath.Length)
@@ -264,6 +264,7 @@ namespace SlideImageShow.Views.Dialogs
             // Falls nicht in DB, Hash-basiertes Caching
             var hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(filePath)));
             var thumbPath = Path.Combine(_cacheDirectory, hash + ".jpg");
+            BitmapImage bitmap = null;
 
             try
             {
@@ -275,7 +276,7 @@ namespace SlideImageShow.Views.Dialogs
 
                 if (token.IsCancellationRequested) return null;
 
-                var bitmap = await CreateBitmapFromPath(filePath);
+                bitmap = await CreateBitmapFromPath(filePath);
 
                 if (bitmap != null)
                 {
@@ -293,7 +294,7 @@ namespace SlideImageShow.Views.Dialogs
                 // Ignorieren, wenn Thumbnail-Generierung oder -Laden fehlschlägt
             }
 
-            return null;
+            return bitmap;
         }
         private Task<BitmapImage> LoadBitmapFromPath(string path)
         {

@@ -113,12 +113,17 @@ namespace SlideImageShow.Views.Dialogs
             Close();
         }
 
-        private void BringIntoView(TreeView treeView, DirectoryItemViewModel item)
+        private void BringIntoView(ItemsControl treeView, DirectoryItemViewModel item)
         {
             if (treeView.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem treeViewItem)
             {
                 treeViewItem.BringIntoView();
+                return;
             }
+            // Unterordner liegen in den Containern ihrer Elternordner
+            foreach (var child in treeView.Items)
+                if (treeView.ItemContainerGenerator.ContainerFromItem(child) is TreeViewItem childItem)
+                    BringIntoView(childItem, item);
         }
     }
 }

@@ -44,7 +44,7 @@ public partial class FileTypeFilterWindow : Window
                     ? SelectableFileType.SelectionState.None
                     : SelectableFileType.SelectionState.Include;
             }
-            else if (e.ClickCount == 2 || isDoubleClick) // doppelter Klick für Ablehnen
+            else if (isDoubleClick) // doppelter Klick für Ablehnen
             {
                 interactingItem.State = interactingItem.State == SelectableFileType.SelectionState.Exclude
                     ? SelectableFileType.SelectionState.None

@@ -64,7 +64,7 @@ public partial class FilterWindow : Window
                     ? SelectableKeyword.SelectionState.None
                     : SelectableKeyword.SelectionState.Include;
             }
-            else if (e.ClickCount == 2 || isDoubleClick) // Double-left click
+            else if (isDoubleClick) // Double-left click
             {
                 interactingItem.State = interactingItem.State == SelectableKeyword.SelectionState.Exclude
                     ? SelectableKeyword.SelectionState.None

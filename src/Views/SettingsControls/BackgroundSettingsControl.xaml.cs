@@ -15,6 +15,7 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
     private Image? _previewImage;
     private int _selectedGridIndex = 1;
     private readonly double _monitorAspect;
+    private bool _eventsSubscribed;
     
     public event Action? SettingsChanged;
 
@@ -25,6 +26,8 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
         Loaded += (s, e) => {
              EnsurePreviewAspect();
              UpdateGridPreview();
+             if (_eventsSubscribed) return;
+             _eventsSubscribed = true;
              SubscribeToChangeEvents();
              SizeChanged += (_,_) => { EnsurePreviewAspect(); UpdateGridPreview(); };
              GridPreviewBorder.SizeChanged += (_,_) => { EnsurePreviewAspect(); UpdateGridPreview(); };
@@ -129,12 +132,12 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
         BlurStrengthSlider.ValueChanged += (s, e) => {
             OnSettingsChanged();
             EnsurePreviewAspect();
-            UpdateGridPreviewBackground(BlurStaticPathText.Text);
+            UpdateGridPreviewBackground(BlurStaticRadio.IsChecked == true ? BlurStaticPathText.Text : null);
         };
         BlurZoomSlider.ValueChanged += (s, e) => {
             OnSettingsChanged();
             EnsurePreviewAspect();
-            UpdateGridPreviewBackground(BlurStaticPathText.Text);
+            UpdateGridPreviewBackground(BlurStaticRadio.IsChecked == true ? BlurStaticPathText.Text : null);
         };
 
         // Bildaufteilungstyp
@@ -148,12 +151,12 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
         BackgroundFillRadio.Checked += (s, e) => {
             OnSettingsChanged();
             EnsurePreviewAspect();
-            UpdateGridPreviewBackground(BlurStaticPathText.Text);
+            UpdateGridPreviewBackground(BlurStaticRadio.IsChecked == true ? BlurStaticPathText.Text : null);
         };
         BackgroundFitRadio.Checked += (s, e) => {
             OnSettingsChanged();
             EnsurePreviewAspect();
-            UpdateGridPreviewBackground(BlurStaticPathText.Text);
+            UpdateGridPreviewBackground(BlurStaticRadio.IsChecked == true ? BlurStaticPathText.Text : null);
         };
     }
 
@@ -304,8 +307,8 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
 
     private void UpdateGridPreviewBackground(string? path)
     {
-        // Remove previous image only (keep grid lines)
-        var prevImages = GridPreviewCanvas.Children.OfType<UIElement>().Where(el => el is Image).ToList();
+        // Remove previous image and grid lines (they're redrawn below)
+        var prevImages = GridPreviewCanvas.Children.OfType<UIElement>().Where(el => el is Line || el is Rectangle || el is Image).ToList();
         foreach (var el in prevImages)
             GridPreviewCanvas.Children.Remove(el);
         _previewImage = null;

@@ -12,11 +12,14 @@ public partial class CacheDbSettingsControl : UserControl, ISettingsControl
     public event Action? ChangeCachePathClicked;
     public event Action? ClearCacheClicked;
     public event Action? CleanupDbClicked;
+    private bool _eventsSubscribed;
 
     public CacheDbSettingsControl()
     {
         InitializeComponent();
         Loaded += (s, e) => {
+            if (_eventsSubscribed) return;
+            _eventsSubscribed = true;
             DbRetentionText.TextChanged += (_,_) => OnSettingsChanged();
             DbRetentionUnit.SelectionChanged += (_,_) => OnSettingsChanged();
         };

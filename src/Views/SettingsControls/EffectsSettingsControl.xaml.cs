@@ -8,6 +8,7 @@ namespace SlideImageShow.Views.SettingsControls
     public partial class EffectsSettingsControl : UserControl, ISettingsControl
     {
         public event Action? SettingsChanged;
+        private bool _eventsSubscribed;
 
         public EffectsSettingsControl()
         {
@@ -42,6 +43,8 @@ namespace SlideImageShow.Views.SettingsControls
 
         private void SubscribeToChangeEvents()
         {
+            if (_eventsSubscribed) return;
+            _eventsSubscribed = true;
             GlobalCrossfadeCheck.Checked += (s, e) => OnSettingsChanged();
             GlobalCrossfadeCheck.Unchecked += (s, e) => OnSettingsChanged();
             GlobalCrossfadeStrengthSlider.ValueChanged += (s, e) => OnSettingsChanged();

@@ -9,12 +9,15 @@ namespace SlideImageShow.Views.SettingsControls
     public partial class GridSettingsControl : UserControl, ISettingsControl
     {
         private bool _isInternalChange = false;
+        private bool _eventsSubscribed;
         public event Action? SettingsChanged;
 
         public GridSettingsControl()
         {
             InitializeComponent();
             this.Loaded += (s, e) => {
+                if (_eventsSubscribed) return;
+                _eventsSubscribed = true;
                 ShowInGridModeCheck.Checked += (b, c) => OnSettingsChanged();
                 ShowInGridModeCheck.Unchecked += (d, f) => OnSettingsChanged();
                 GridLayoutStyleCombo.SelectionChanged += (g, i) => OnSettingsChanged();
@@ -175,6 +178,7 @@ namespace SlideImageShow.Views.SettingsControls
             unitCombo.SelectedItem = unitItem;
 
             UpdateSliderMaximum(slider, bestUnit);
+            slider.Maximum = Math.Max(slider.Maximum, valueInBestUnit);
             slider.Value = valueInBestUnit;
             UpdateSliderValueText(slider, textBlock, bestUnit);
         }

@@ -11,6 +11,7 @@ namespace SlideImageShow.Views.SettingsControls;
 public partial class SystemSettingsControl : UserControl, ISettingsControl
 {
     private bool _isLanguageChangeInternal = false;
+    private bool _eventsSubscribed;
 
     public event Action? SettingsChanged;
     public event Action<int>? ThumbnailCleanupClicked;
@@ -22,6 +23,8 @@ public partial class SystemSettingsControl : UserControl, ISettingsControl
 
         Loaded += (s, e) =>
         {
+            if (_eventsSubscribed) return;
+            _eventsSubscribed = true;
             DebounceTimeSlider.ValueChanged += (sender, evt) => OnSettingsChanged();
             InterBatchDelaySlider.ValueChanged += (sender, evt) => OnSettingsChanged();
             ScanParallelismCombo.SelectionChanged += (sender, evt) => OnSettingsChanged();

@@ -50,11 +50,12 @@ namespace SlideImageShow.Views.Developer
                 return true;
             }
 
+            var targetType = Nullable.GetUnderlyingType(PropertyType) ?? PropertyType;
             try
             {
-                if (PropertyType.IsEnum)
+                if (targetType.IsEnum)
                 {
-                    if (Enum.TryParse(PropertyType, newValue.ToString(), true, out var enumVal))
+                    if (Enum.TryParse(targetType, newValue.ToString(), true, out var enumVal))
                     {
                         convertedValue = enumVal;
                         return true;
@@ -62,7 +63,7 @@ namespace SlideImageShow.Views.Developer
                 }
                 else
                 {
-                    convertedValue = Convert.ChangeType(newValue, PropertyType, CultureInfo.InvariantCulture);
+                    convertedValue = Convert.ChangeType(newValue, targetType, CultureInfo.InvariantCulture);
                     return true;
                 }
             }

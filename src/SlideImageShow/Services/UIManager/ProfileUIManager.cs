@@ -321,10 +321,9 @@ namespace SlideImageShow.Services.UIManager
                 _mainWindow.UpdateStatus(string.Format(Strings.Status_ProfileDeleted, selectedProfile.Name));
 
                 var (defaultSettings, _) = _profileService.LoadProfile("Default");
-                if (defaultSettings != null)
+                if (defaultSettings != null && _settings.ProfileName == selectedProfile.Name)
                 {
-                    if (_settings.ProfileName == selectedProfile.Name)
-                        defaultSettings.IsProfileActive = false;
+                    defaultSettings.IsProfileActive = false;
                     await _mainWindow.ApplyUpdatedSettings(defaultSettings, false);
                 }
             }
