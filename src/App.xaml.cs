@@ -159,6 +159,7 @@ namespace SlideImageShow
         {
             LogError(e.Exception, "DispatcherUnhandledException");
             MessageBox.Show("Ein unerwarteter Fehler ist aufgetreten. Die Anwendung wird möglicherweise instabil. Die Fehlerdetails wurden in 'crash_report.log' protokolliert.", "Unerwarteter Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+            e.Handled = true;
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace SlideImageShow
             try
             {
                 // 1. Finde das Bildschirm-Objekt, auf dem sich das Fenster befindet.
-                var wpfWindowRect = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle).WorkingArea;
+                var wpfWindowRect = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle()).WorkingArea; // legt das Fenster-Handle samt PresentationSource vor dem Anzeigen an
 
                 // 2. Besorge die DPI-Skalierungsinformationen.
                 var source = PresentationSource.FromVisual(this);
@@ -503,6 +503,7 @@ namespace SlideImageShow
 
                     SyncGlobalListsToCurrentSettings();
                     await LoadSettingsAsync(fromDisk: false);
+                    RequestFullScanAndLiveUpdate(); // Playlist neu aufbauen, sonst spielt ein neuer Start die Bilder der entfernten Ordner
                     return;
                 }
 

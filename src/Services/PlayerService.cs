@@ -253,7 +253,8 @@ namespace SlideImageShow.Services
                             {
                                 if (activeSettings.SortOrder == "Zufällig")
                                 {
-                                    _currentIndex = _random.Next(playlistCount);
+                                    // Im Set endet der Durchlauf nach so vielen Bildern, wie die Playlist hat (dann kommt das nächste Profil).
+                                    _currentIndex = _isSetMode && imageCountInLoop * currentIndex >= playlistCount ? playlistCount : _random.Next(playlistCount);
                                 }
                                 else
                                 {
@@ -372,6 +373,8 @@ namespace SlideImageShow.Services
             }            if (!ids.Any())
             {
                 OnStatus?.Invoke(string.Format(Strings.Status_SetNoImagesAfterFilter, currentSet.Name, nextProfileName));
+                // Hat kein Profil des Sets Bilder, endet die Set-Wiedergabe (sonst sucht die Wiederholung endlos).
+                if (_setPlaylistIds.Values.All(list => !list.Any())) return (new AppSettings(), false);
                 // Anstatt zu starten, überspringen wir direkt das nächste Profil
                 return await Task.Run(() => SwitchToNextProfileInSetAsync());
             }

@@ -104,6 +104,20 @@ namespace SlideImageShow.Tests
         }
 
         [Fact]
+        public void ProfileSetPlayback_NoProfileHasImages_EndsDespiteLoop()
+        {
+            // Ohne Bilder wird nichts angezeigt (kein WPF); mit Wiederholung darf das Überspringen leerer Profile nicht endlos laufen.
+            var player = new PlayerService();
+            player.SetProfileSetPlaylists(new ProfileSet { Name = "Leer", ProfileNames = ["LeerA", "LeerB"] },
+                new Dictionary<string, List<long>> { ["LeerA"] = [], ["LeerB"] = [] });
+            var run = player.StartAsync(new AppSettings { IsSetActive = true, Loop = true }, new ProfileService(), null!, null!, [], null!, 800, 600);
+            bool ended = run.Wait(TimeSpan.FromSeconds(5));
+            if (!ended) player.Stop();
+            Assert.True(ended);
+            Assert.False(player.IsRunning);
+        }
+
+        [Fact]
         public void DeveloperMode_ExportOfAllListedSettingsSucceeds()
         {
             // Alle Zeilen sind vorausgewählt; nur beschreibbare Eigenschaften dürfen gelistet sein.

@@ -112,11 +112,8 @@ namespace SlideImageShow.Services
             // Sicherstellen, dass Image-Elemente im visual Tree sind (WPF stabilisieren)
             await Task.Delay(1, token);
 
-            // Animation starten (auf dem Host-Element, falls möglich)
-            if (host is FrameworkElement fe)
-                sb.Begin(fe);
-            else
-                sb.Begin();
+            // Animation steuerbar starten; die Uhr hängt am Storyboard selbst (Ziele per SetTarget), so hält sb.Stop() sie beim Abbruch an
+            sb.Begin();
 
 
             // Warten bis fertig oder abgebrochen
@@ -127,6 +124,8 @@ namespace SlideImageShow.Services
             catch (TaskCanceledException)
             {
                 sb.Stop();
+                if (tempElement != null)
+                    host.RemoveVisualChild(tempElement); // Completed läuft nach dem Anhalten nicht mehr
             }
         }
 

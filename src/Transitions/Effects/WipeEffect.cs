@@ -27,10 +27,20 @@ namespace SlideImageShow.Services.Transitions.Effekte
             Border wiper = new ()
             {
                 ClipToBounds = true,
-                Child = new Image
+                Child = new Grid // volle Größe an der Startkante: das Bild wird aufgedeckt, nicht mit dem Rand skaliert
                 {
-                    Source = host.NextImage.Source,
-                    Stretch = Stretch.Uniform
+                    Width = host.ActualWidth,
+                    Height = host.ActualHeight,
+                    HorizontalAlignment = type == TransitionType.WipeLeft ? HorizontalAlignment.Right : HorizontalAlignment.Left,
+                    VerticalAlignment = type == TransitionType.WipeUp ? VerticalAlignment.Bottom : VerticalAlignment.Top,
+                    Children =
+                    {
+                        new Image
+                        {
+                            Source = host.NextImage.Source,
+                            Stretch = Stretch.Uniform
+                        }
+                    }
                 }
             };
             host.AddVisualChild(wiper);

@@ -37,7 +37,8 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 return null;
             }
 
-            var container = new Grid();
+            double scale = System.Math.Min(host.ActualWidth / currentBmp.PixelWidth, host.ActualHeight / currentBmp.PixelHeight); // Größe wie das Bild bei "Uniform"
+            var container = new Grid { Width = currentBmp.PixelWidth * scale, Height = currentBmp.PixelHeight * scale };
             var leftImage = new Image { Stretch = Stretch.Fill };
             var rightImage = new Image { Stretch = Stretch.Fill };
 

@@ -64,6 +64,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 {
                     timer.Stop();
                     host.CurrentImage.Source = newBmp;
+                    host.CurrentImage.BeginAnimation(UIElement.OpacityProperty, null); // Ausblendung des Storyboards entfernen, sonst überdeckt sie den lokalen Wert
                     host.CurrentImage.Opacity = 1;
                     host.NextImage.Source = null;
                     host.NextImage.Opacity = 0;
