@@ -108,6 +108,14 @@ namespace SlideImageShow.Services
         private static string FolderLikePattern(string folder) =>
             (folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + "%";
 
+        /// <summary>Ordner-Bedingung zum Muster aus <see cref="FolderLikePattern"/>; ohne Unterordner nur Pfade ohne weiteres Trennzeichen nach dem Präfix.</summary>
+        private static string FolderClause(string pName, bool includeSubfolders) => includeSubfolders
+            ? $"Path LIKE {pName} ESCAPE '!'"
+            : $"(Path LIKE {pName} ESCAPE '!' AND Path NOT LIKE {pName} || '{Path.DirectorySeparatorChar}%' ESCAPE '!')";
+
+        /// <summary>SQL-Ausdruck für den Dateinamen (Teil von Path nach dem letzten Trennzeichen).</summary>
+        private static readonly string FileNameColumn = $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)";
+
         /// <summary>
         /// Prüft, ob zu den angegebenen Ordnern ein Cache existiert.
         /// Wenn ja, wird jedes einzelne Bild aus dem Cache gegen das Dateisystem (Existenz, Größe, Änderungszeit) geprüft.
@@ -194,8 +202,7 @@ namespace SlideImageShow.Services
                 for (int i = 0; i < folders.Count; i++)
                 {
                     string pName = $"$p{i}";
-                    // ohne Unterordner: nur Pfade ohne weiteres Trennzeichen nach dem Ordner-Präfix
-                    folderClauses.Add(includeSubfolders ? $"Path LIKE {pName} ESCAPE '!'" : $"(Path LIKE {pName} ESCAPE '!' AND Path NOT LIKE {pName} || '{Path.DirectorySeparatorChar}%' ESCAPE '!')");
+                    folderClauses.Add(FolderClause(pName, includeSubfolders));
                     parameters[pName] = FolderLikePattern(folders[i]); // Ordner-Pfad-Präfix
                 }
                 if (folderClauses.Any()) whereClauses.Add($"({string.Join(" OR ", folderClauses)})");
@@ -206,7 +213,7 @@ namespace SlideImageShow.Services
                     if (!parts.Any()) return;
                     bool isNegated = settings.FileNameFilterMode == "doesnotcontain"; // "enthält nicht": LIKE/NOT LIKE und OR/AND getauscht
                     // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
-                    string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
+                    string column = settings.FileNameFilterMode == "startswith" ? FileNameColumn : "Path";
                     var fileClauses = new List<string>();
                     for (int i = 0; i < parts.Count; i++)
                     {
@@ -309,8 +316,8 @@ namespace SlideImageShow.Services
                     "Aufnahmezeit" => settings.SortDirection == "Absteigend" ? "ORDER BY Taken DESC" : "ORDER BY Taken ASC",
                     "Ordner" => settings.SortDirection == "Absteigend" ? "ORDER BY Path DESC" : "ORDER BY Path ASC",
                     "Bildname" => settings.SortDirection == "Absteigend"
-                        ? $"ORDER BY substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1) DESC" // Dateiname nach dem letzten Trennzeichen
-                        : $"ORDER BY substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1) ASC",
+                        ? $"ORDER BY {FileNameColumn} DESC"
+                        : $"ORDER BY {FileNameColumn} ASC",
                     "Zufällig" => "ORDER BY RANDOM()",
                     _ => "ORDER BY LastModified " + (settings.SortDirection == "Absteigend" ? "DESC" : "ASC") // Erstelldatum
                 };
@@ -480,7 +487,7 @@ namespace SlideImageShow.Services
                 for (int i = 0; i < folders.Count; i++)
                 {
                     string pName = $"$p{i}";
-                    folderClauses.Add($"Path LIKE {pName} ESCAPE '!'");
+                    folderClauses.Add(FolderClause(pName, true));
                     cmd.Parameters.AddWithValue(pName, FolderLikePattern(folders[i]));
                 }
 
@@ -526,7 +533,7 @@ namespace SlideImageShow.Services
                 for (int i = 0; i < folders.Count; i++)
                 {
                     string pName = $"$p{i}";
-                    folderClauses.Add(settings.IncludeSubfolders ? $"Path LIKE {pName} ESCAPE '!'" : $"(Path LIKE {pName} ESCAPE '!' AND Path NOT LIKE {pName} || '{Path.DirectorySeparatorChar}%' ESCAPE '!')");
+                    folderClauses.Add(FolderClause(pName, settings.IncludeSubfolders));
                     parameters[pName] = FolderLikePattern(folders[i]);
                 }
                 if (folderClauses.Any()) whereClauses.Add($"({string.Join(" OR ", folderClauses)})");
@@ -537,7 +544,7 @@ namespace SlideImageShow.Services
                     if (!parts.Any()) return;
                     bool isNegated = settings.FileNameFilterMode == "doesnotcontain"; // "enthält nicht": LIKE/NOT LIKE und OR/AND getauscht
                     // "beginnt mit": nur der Dateiname (Teil nach dem letzten Trennzeichen) wird verglichen
-                    string column = settings.FileNameFilterMode == "startswith" ? $"substr(Path, length(rtrim(Path, replace(Path, '{Path.DirectorySeparatorChar}', ''))) + 1)" : "Path";
+                    string column = settings.FileNameFilterMode == "startswith" ? FileNameColumn : "Path";
                     var fileClauses = new List<string>();
                     for (int i = 0; i < parts.Count; i++)
                     {
