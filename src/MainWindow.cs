@@ -95,7 +95,7 @@ namespace SlideImageShow
             try
             {
                 // 1. Finde das Bildschirm-Objekt, auf dem sich das Fenster befindet.
-                var wpfWindowRect = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle()).WorkingArea; // legt das Fenster-Handle samt PresentationSource vor dem Anzeigen an
+                var screenWorkingArea = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle()).WorkingArea; // legt das Fenster-Handle samt PresentationSource vor dem Anzeigen an
 
                 // 2. Besorge die DPI-Skalierungsinformationen.
                 var source = PresentationSource.FromVisual(this);
@@ -105,8 +105,8 @@ namespace SlideImageShow
                     Matrix dpiMatrix = source.CompositionTarget.TransformFromDevice;
 
                     // 3. Transformiere die Eckpunkte der Arbeitsfläche in WPF-Einheiten.
-                    var topLeft = dpiMatrix.Transform(new System.Windows.Point(wpfWindowRect.Left, wpfWindowRect.Top));
-                    var bottomRight = dpiMatrix.Transform(new System.Windows.Point(wpfWindowRect.Right, wpfWindowRect.Bottom));
+                    var topLeft = dpiMatrix.Transform(new System.Windows.Point(screenWorkingArea.Left, screenWorkingArea.Top));
+                    var bottomRight = dpiMatrix.Transform(new System.Windows.Point(screenWorkingArea.Right, screenWorkingArea.Bottom));
 
                     // 4. Erstelle das korrekte, DPI-skalierte WPF-Rechteck für den verfügbaren Raum.
                     System.Windows.Rect wpfWorkingArea = new System.Windows.Rect(topLeft, bottomRight);
@@ -158,7 +158,7 @@ namespace SlideImageShow
                 generalSettingsControl
             };
 
-            InitializeFolderUi();
+            InitializeFolderScanDebouncer();
             InitializeKeyBindings();
             InitializePlaylistDebouncer();
             InitializeControlEventHandlers();
@@ -281,7 +281,7 @@ namespace SlideImageShow
             }
         }
 
-        private void InitializeFolderUi()
+        private void InitializeFolderScanDebouncer()
         {
             _folderScanDebounceTimer = new DispatcherTimer();
             _folderScanDebounceTimer.Tick += (s, e) =>
@@ -1417,7 +1417,7 @@ namespace SlideImageShow
             if (!_playlist.Any() && !_settings.IsSetActive)
             {
                 // Ad-hoc-Diashow ist leer: Hinweis "Bitte Ordner hinzufügen"
-                if (!GetActiveScanConfiguration().Item1.Any())
+                if (!GetActiveScanConfiguration().folders.Any())
                 {
                     UpdateStatus(Strings.Status_AddFoldersFirst);
                     MessageBox.Show(this, Strings.Message_NoFoldersForPlayback, Strings.Title_NoImagesFound, MessageBoxButton.OK, MessageBoxImage.Information);

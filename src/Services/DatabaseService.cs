@@ -148,16 +148,16 @@ namespace SlideImageShow.Services
 
                 // Alle Bilder laden, die in diesem Cache verlinkt sind
                 var slides = new List<SlideItem>();
-                using (var cmdIds = conn.CreateCommand())
+                using (var cmdSlides = conn.CreateCommand())
                 {
-                    cmdIds.CommandText = @"
+                    cmdSlides.CommandText = @"
                         SELECT i.Id, i.Path, i.Taken, i.Camera, i.Lens, i.FocalLength, i.FileSizeBytes, i.Width, i.Height, i.Keywords, i.LastModified, i.Orientation
                          FROM CacheImages ci
                         JOIN Images i ON ci.ImageId = i.Id
                         WHERE ci.CacheId = $cid;";
-                    cmdIds.Parameters.AddWithValue("$cid", cacheId.Value);
+                    cmdSlides.Parameters.AddWithValue("$cid", cacheId.Value);
 
-                    using var rdr = cmdIds.ExecuteReader();
+                    using var rdr = cmdSlides.ExecuteReader();
                     while (rdr.Read())
                     {
                         var path = rdr.GetString(1);
@@ -893,7 +893,7 @@ namespace SlideImageShow.Services
 
                 // 3. Alle verarbeiteten Bilder für diesen Cache verlinken
                 // Wir machen einen Massenabruf der DB-IDs zu den Pfaden (Chunking)
-                var pathToSlideMap = new Dictionary<string, long>();
+                var pathToIdMap = new Dictionary<string, long>();
                 const int chunkSize = 300;
 
                 foreach (var chunk in allSlides.Select(s => s.Path).Chunk(chunkSize))
@@ -906,14 +906,14 @@ namespace SlideImageShow.Services
                     using var rdr = cmdIds.ExecuteReader();
                     while (rdr.Read())
                     {
-                        pathToSlideMap[rdr.GetString(1)] = rdr.GetInt64(0);
+                        pathToIdMap[rdr.GetString(1)] = rdr.GetInt64(0);
                     }
                 }
 
                 // Mapping in CacheImages speichern
                 foreach (var slide in allSlides)
                 {
-                    if (pathToSlideMap.TryGetValue(slide.Path, out long imgId))
+                    if (pathToIdMap.TryGetValue(slide.Path, out long imgId))
                     {
                         using var cmdCi = conn.CreateCommand();
                         cmdCi.CommandText = "INSERT OR IGNORE INTO CacheImages(CacheId, ImageId) VALUES($cid,$iid);";

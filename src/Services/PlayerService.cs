@@ -247,18 +247,18 @@ namespace SlideImageShow.Services
                             int playlistCount = playlist.Count;
                             if (playlistCount == 0) { _isManualNavigation = false; continue; }
 
-                            var currentIndex = GetCellCountFromLayout(activeSettings);
+                            var cellCount = GetCellCountFromLayout(activeSettings);
 
                             if (imageCountInLoop > 0 || _isManualNavigation)
                             {
                                 if (activeSettings.SortOrder == "Zufällig")
                                 {
                                     // Im Set endet der Durchlauf nach so vielen Bildern, wie die Playlist hat (dann kommt das nächste Profil).
-                                    _currentIndex = _isSetMode && imageCountInLoop * currentIndex >= playlistCount ? playlistCount : _random.Next(playlistCount);
+                                    _currentIndex = _isSetMode && imageCountInLoop * cellCount >= playlistCount ? playlistCount : _random.Next(playlistCount);
                                 }
                                 else
                                 {
-                                    _currentIndex += currentIndex;
+                                    _currentIndex += cellCount;
                                 }
                             }
                             else
@@ -276,10 +276,10 @@ namespace SlideImageShow.Services
                             }
                             else
                             {
-                                _pipelineService?.UpdatePreloadConfiguration(activeSettings, currentIndex, _hostWidth, _hostHeight);
+                                _pipelineService?.UpdatePreloadConfiguration(activeSettings, cellCount, _hostWidth, _hostHeight);
                                 _pipelineService?.Reset(_currentIndex);
                                 idsForFrame = new List<long>();
-                                for (int i = 0; i < currentIndex; i++)
+                                for (int i = 0; i < cellCount; i++)
                                 {
                                     int currentTargetIndex = _currentIndex + i;
                                     if (currentTargetIndex < playlist.Count)

@@ -139,8 +139,8 @@ namespace SlideImageShow.Models
         public List<string> ExcludeKeywords { get; set; } = [];
         public List<string> IncludeFileTypes { get; set; } = [];
         public List<string> ExcludeFileTypes { get; set; } = [];
-        public string FileNameFilter { get; set; } = ""; // Previous prefix filter
-        public string FileNameFilterMode { get; set; } = "contains"; // Previous prefix filter mode (prefix, contains, suffix)
+        public string FileNameFilter { get; set; } = ""; // Text of the file name filter box
+        public string FileNameFilterMode { get; set; } = "contains"; // "contains", "doesnotcontain", "startswith" or "endswith"
         public List<string> IncludeFileNameParts { get; set; } = []; // List of required file name parts
         public List<string> ExcludeFileNameParts { get; set; } = []; // List of excluded file name parts
         public string Language { get; set; } = "de-DE"; // Default language
@@ -155,7 +155,7 @@ namespace SlideImageShow.Models
         public string GridAspectRatioMode { get; set; } = "Monitor"; // "Monitor", "Custom"
         public double GridCustomAspectRatio { get; set; } = 1.77; // Used if Mode is "Custom"
         public string SetFolderMode { get; set; } = "Global";
-        public string LastFolderImporterPath { get; set; } = ""; // Persists the path from FolderImporterDialog
+        public string LastFolderImporterPath { get; set; } = ""; // Persists the last path chosen in FolderSelectorWindow
 
         // Log Cleanup Settings
         public string LogCleanupMode { get; set; } = "Time"; // "Time" or "Size"

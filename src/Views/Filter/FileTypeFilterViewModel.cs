@@ -7,7 +7,7 @@ using System.Windows.Threading;
 namespace SlideImageShow.Views.Filter
 {
     /// <summary>
-    /// Das ViewModel für den FilterDialog. Es verwaltet die Daten und die Logik für die Benutzeroberfläche.
+    /// Das ViewModel für das Dateityp-Filterfenster (FileTypeFilterWindow). Es verwaltet die Daten und die Logik für die Benutzeroberfläche.
     /// </summary>
     public class FileTypeFilterViewModel : INotifyPropertyChanged
     {

@@ -282,7 +282,7 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
     private void UpdateGridPreview()
     {
         if (GridPreviewCanvas.ActualWidth <= 0 || GridPreviewCanvas.ActualHeight <= 0) return;
-        // Remove old grid lines and highlight rectangles (keep the Image background)
+        // Remove old grid lines, highlight rectangles and the preview image
         var gridElements = GridPreviewCanvas.Children.OfType<UIElement>()
             .Where(el => el is Line || el is Rectangle || el is Image)
             .ToList();
@@ -308,8 +308,8 @@ public partial class BackgroundSettingsControl : UserControl, ISettingsControl
     private void UpdateGridPreviewBackground(string? path)
     {
         // Remove previous image and grid lines (they're redrawn below)
-        var prevImages = GridPreviewCanvas.Children.OfType<UIElement>().Where(el => el is Line || el is Rectangle || el is Image).ToList();
-        foreach (var el in prevImages)
+        var previousElements = GridPreviewCanvas.Children.OfType<UIElement>().Where(el => el is Line || el is Rectangle || el is Image).ToList();
+        foreach (var el in previousElements)
             GridPreviewCanvas.Children.Remove(el);
         _previewImage = null;
 

@@ -18,17 +18,17 @@ namespace SlideImageShow.Views.SettingsControls
             this.Loaded += (s, e) => {
                 if (_eventsSubscribed) return;
                 _eventsSubscribed = true;
-                ShowInGridModeCheck.Checked += (b, c) => OnSettingsChanged();
-                ShowInGridModeCheck.Unchecked += (d, f) => OnSettingsChanged();
-                GridLayoutStyleCombo.SelectionChanged += (g, i) => OnSettingsChanged();
-                GridStretchModeCombo.SelectionChanged += (k, m) => OnSettingsChanged();
-                GridTransitionZoomSlider.ValueChanged += (n, p) => OnSettingsChanged();
-                GridDisplayZoomSlider.ValueChanged += (t, v) => OnSettingsChanged();
-                GridAspectRatioCombo.SelectionChanged += (w, _) => OnSettingsChanged();
-                GridCustomAspectRatioSlider.ValueChanged += (x, y) => OnSettingsChanged();
-                EnableSequentialFadeCheck.Checked += (z, aa) => OnSettingsChanged();
-                EnableSequentialFadeCheck.Unchecked += (ab, ac) => OnSettingsChanged();
-                GridPreloadMultiplierSlider.ValueChanged += (ad, ae) => OnSettingsChanged();
+                ShowInGridModeCheck.Checked += (_, _) => OnSettingsChanged();
+                ShowInGridModeCheck.Unchecked += (_, _) => OnSettingsChanged();
+                GridLayoutStyleCombo.SelectionChanged += (_, _) => OnSettingsChanged();
+                GridStretchModeCombo.SelectionChanged += (_, _) => OnSettingsChanged();
+                GridTransitionZoomSlider.ValueChanged += (_, _) => OnSettingsChanged();
+                GridDisplayZoomSlider.ValueChanged += (_, _) => OnSettingsChanged();
+                GridAspectRatioCombo.SelectionChanged += (_, _) => OnSettingsChanged();
+                GridCustomAspectRatioSlider.ValueChanged += (_, _) => OnSettingsChanged();
+                EnableSequentialFadeCheck.Checked += (_, _) => OnSettingsChanged();
+                EnableSequentialFadeCheck.Unchecked += (_, _) => OnSettingsChanged();
+                GridPreloadMultiplierSlider.ValueChanged += (_, _) => OnSettingsChanged();
             };
         }
 

@@ -51,9 +51,9 @@ public partial class SystemSettingsControl : UserControl, ISettingsControl
 
     public void ApplySettings(AppSettings settings)
     {
-        if (ScanParallelismCombo.SelectedItem is ComboBoxItem sc && int.TryParse(sc.Tag?.ToString(), out int sVal))
+        if (ScanParallelismCombo.SelectedItem is ComboBoxItem parallelItem && int.TryParse(parallelItem.Tag?.ToString(), out int parallelism))
         {
-            settings.MaxScanParallelism = sVal;
+            settings.MaxScanParallelism = parallelism;
         }
 
         settings.PreIndexDebounceTimeMs = (int)DebounceTimeSlider.Value;

@@ -20,11 +20,11 @@ namespace SlideImageShow.Services.Transitions.Effekte
         {
             bool isReplacement = type != TransitionType.BlindsHorizontalSlideIn && type != TransitionType.BlindsVerticalSlideIn;
             
-            BitmapSource finalBitmap = isReplacement
+            BitmapSource sourceForCells = isReplacement
                 ? host.CurrentImage.Source as BitmapSource
                 : bmps.FirstOrDefault();
 
-            if (finalBitmap == null || finalBitmap.PixelWidth < 2 || finalBitmap.PixelHeight < 2)
+            if (sourceForCells == null || sourceForCells.PixelWidth < 2 || sourceForCells.PixelHeight < 2)
             {
                 tcs.TrySetResult(true);
                 return null;
@@ -51,7 +51,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 sb.Children.Add(fadeOut);
             }
 
-            var container = new Grid { Width = CalculateTargetDimensions(host.ActualWidth, host.ActualHeight, finalBitmap.PixelWidth, finalBitmap.PixelHeight).width, Height = CalculateTargetDimensions(host.ActualWidth, host.ActualHeight, finalBitmap.PixelWidth, finalBitmap.PixelHeight).height };
+            var container = new Grid { Width = CalculateTargetDimensions(host.ActualWidth, host.ActualHeight, sourceForCells.PixelWidth, sourceForCells.PixelHeight).width, Height = CalculateTargetDimensions(host.ActualWidth, host.ActualHeight, sourceForCells.PixelWidth, sourceForCells.PixelHeight).height };
             host.AddVisualChild(container);
 
             int rows, cols;
@@ -73,8 +73,8 @@ namespace SlideImageShow.Services.Transitions.Effekte
             for (int i = 0; i < rows; i++) container.RowDefinitions.Add(new RowDefinition());
             for (int c = 0; c < cols; c++) container.ColumnDefinitions.Add(new ColumnDefinition());
 
-            double cellWidth = finalBitmap.PixelWidth / (double)cols;
-            double cellHeight = finalBitmap.PixelHeight / (double)rows;
+            double cellWidth = sourceForCells.PixelWidth / (double)cols;
+            double cellHeight = sourceForCells.PixelHeight / (double)rows;
             var slideDuration = duration;
             var random = new Random();
             double checkerboardStagger = (duration.TotalMilliseconds / (rows + cols - 2));
@@ -84,7 +84,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 for (int c = 0; c < cols; c++)
                 {
                     var cellRect = new Int32Rect((int)(c * cellWidth), (int)(r * cellHeight), (int)Math.Ceiling(cellWidth), (int)Math.Ceiling(cellHeight));
-                    var cellBmp = new CroppedBitmap(finalBitmap, cellRect);
+                    var cellBmp = new CroppedBitmap(sourceForCells, cellRect);
                     var cell = new Image { Source = cellBmp, Stretch = Stretch.Fill };
                     Grid.SetRow(cell, r);
                     Grid.SetColumn(cell, c);

@@ -56,29 +56,29 @@ namespace SlideImageShow.Services.Transitions.Effekte
             host.NextImage.Source = newBmp;
             host.NextImage.Opacity = 0;
 
-            var fadeOutA = new DoubleAnimation(0, half) { BeginTime = beginTime };
-            Storyboard.SetTarget(fadeOutA, host.CurrentImage);
-            Storyboard.SetTargetProperty(fadeOutA,
+            var fadeOutCurrent = new DoubleAnimation(0, half) { BeginTime = beginTime };
+            Storyboard.SetTarget(fadeOutCurrent, host.CurrentImage);
+            Storyboard.SetTargetProperty(fadeOutCurrent,
                 new PropertyPath(UIElement.OpacityProperty));
-            sb.Children.Add(fadeOutA);
+            sb.Children.Add(fadeOutCurrent);
 
-            var fadeInA = new DoubleAnimation(1, half) { BeginTime = beginTime };
-            Storyboard.SetTarget(fadeInA, backgroundOverlay);
-            Storyboard.SetTargetProperty(fadeInA,
+            var fadeInOverlay = new DoubleAnimation(1, half) { BeginTime = beginTime };
+            Storyboard.SetTarget(fadeInOverlay, backgroundOverlay);
+            Storyboard.SetTargetProperty(fadeInOverlay,
                 new PropertyPath(UIElement.OpacityProperty));
-            sb.Children.Add(fadeInA);
+            sb.Children.Add(fadeInOverlay);
 
-            var fadeOutB = new DoubleAnimation(1, half) { BeginTime = beginTime + half };
-            Storyboard.SetTarget(fadeOutB, host.NextImage);
-            Storyboard.SetTargetProperty(fadeOutB,
+            var fadeInNext = new DoubleAnimation(1, half) { BeginTime = beginTime + half };
+            Storyboard.SetTarget(fadeInNext, host.NextImage);
+            Storyboard.SetTargetProperty(fadeInNext,
                 new PropertyPath(UIElement.OpacityProperty));
-            sb.Children.Add(fadeOutB);
+            sb.Children.Add(fadeInNext);
 
-            var fadeInB = new DoubleAnimation(0, half) { BeginTime = beginTime + half };
-            Storyboard.SetTarget(fadeInB, backgroundOverlay);
-            Storyboard.SetTargetProperty(fadeInB,
+            var fadeOutOverlay = new DoubleAnimation(0, half) { BeginTime = beginTime + half };
+            Storyboard.SetTarget(fadeOutOverlay, backgroundOverlay);
+            Storyboard.SetTargetProperty(fadeOutOverlay,
                 new PropertyPath(UIElement.OpacityProperty));
-            sb.Children.Add(fadeInB);
+            sb.Children.Add(fadeOutOverlay);
 
             sb.Completed += (s, e) =>
             {

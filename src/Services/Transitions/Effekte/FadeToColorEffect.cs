@@ -55,18 +55,18 @@ namespace SlideImageShow.Services.Transitions.Effekte
             sb.Children.Add(fadeOut);
             sb.Children.Add(fadeInOverlay);
 
-            var fadeOutOverlay = new DoubleAnimation(1, half) { BeginTime = beginTime + half };
-            Storyboard.SetTarget(fadeOutOverlay, host.NextImage);
-            Storyboard.SetTargetProperty(fadeOutOverlay,
-                new PropertyPath(UIElement.OpacityProperty));
-
-            var fadeInNext = new DoubleAnimation(0, half) { BeginTime = beginTime + half };
-            Storyboard.SetTarget(fadeInNext, colorOverlay);
+            var fadeInNext = new DoubleAnimation(1, half) { BeginTime = beginTime + half };
+            Storyboard.SetTarget(fadeInNext, host.NextImage);
             Storyboard.SetTargetProperty(fadeInNext,
                 new PropertyPath(UIElement.OpacityProperty));
 
-            sb.Children.Add(fadeOutOverlay);
+            var fadeOutOverlay = new DoubleAnimation(0, half) { BeginTime = beginTime + half };
+            Storyboard.SetTarget(fadeOutOverlay, colorOverlay);
+            Storyboard.SetTargetProperty(fadeOutOverlay,
+                new PropertyPath(UIElement.OpacityProperty));
+
             sb.Children.Add(fadeInNext);
+            sb.Children.Add(fadeOutOverlay);
 
             sb.Completed += (s, e) =>
             {

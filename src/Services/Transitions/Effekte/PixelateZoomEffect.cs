@@ -50,13 +50,13 @@ namespace SlideImageShow.Services.Transitions.Effekte
             Storyboard.SetTarget(psAnim, host.NextImage);
             Storyboard.SetTargetProperty(psAnim, new PropertyPath("Effect.PixelSize"));
 
-            var scbX = new DoubleAnimation(0.1, 1, duration) { BeginTime = beginTime };
-            Storyboard.SetTarget(scbX, scale);
-            Storyboard.SetTargetProperty(scbX, new PropertyPath(ScaleTransform.ScaleXProperty));
+            var scaleAnimX = new DoubleAnimation(0.1, 1, duration) { BeginTime = beginTime };
+            Storyboard.SetTarget(scaleAnimX, scale);
+            Storyboard.SetTargetProperty(scaleAnimX, new PropertyPath(ScaleTransform.ScaleXProperty));
 
-            var scbY = new DoubleAnimation(0.1, 1, duration) { BeginTime = beginTime };
-            Storyboard.SetTarget(scbY, scale);
-            Storyboard.SetTargetProperty(scbY, new PropertyPath(ScaleTransform.ScaleYProperty));
+            var scaleAnimY = new DoubleAnimation(0.1, 1, duration) { BeginTime = beginTime };
+            Storyboard.SetTarget(scaleAnimY, scale);
+            Storyboard.SetTargetProperty(scaleAnimY, new PropertyPath(ScaleTransform.ScaleYProperty));
 
             var opIn = new DoubleAnimation(1, duration) { BeginTime = beginTime };
             Storyboard.SetTarget(opIn, host.NextImage);
@@ -67,8 +67,8 @@ namespace SlideImageShow.Services.Transitions.Effekte
             Storyboard.SetTargetProperty(opOut, new PropertyPath(UIElement.OpacityProperty));
 
             sb.Children.Add(psAnim);
-            sb.Children.Add(scbX);
-            sb.Children.Add(scbY);
+            sb.Children.Add(scaleAnimX);
+            sb.Children.Add(scaleAnimY);
             sb.Children.Add(opIn);
             sb.Children.Add(opOut);
 

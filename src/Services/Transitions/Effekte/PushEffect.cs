@@ -71,19 +71,19 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 Panel.SetZIndex(host.NextImage, 1);
                 Panel.SetZIndex(host.CurrentImage, 0);
 
-                double sdx = 0, sdy = 0, edx = 0, edy = 0;
+                double sdx = 0, sdy = 0, nextEnd = 0, currentEnd = 0;
                 bool isX = false;
 
                 switch (type)
                 {
                     case TransitionType.SlideLeftIn:
-                        sdx = host.ActualWidth; edx = 0; edy = -host.ActualWidth; isX = true; break;
+                        sdx = host.ActualWidth; nextEnd = 0; currentEnd = -host.ActualWidth; isX = true; break;
                     case TransitionType.SlideRightIn:
-                        sdx = -host.ActualWidth; edx = 0; edy = host.ActualWidth; isX = true; break;
+                        sdx = -host.ActualWidth; nextEnd = 0; currentEnd = host.ActualWidth; isX = true; break;
                     case TransitionType.ScrollUpIn:
-                        sdy = host.ActualHeight; edy = 0; edx = -host.ActualHeight; break;
+                        sdy = host.ActualHeight; nextEnd = 0; currentEnd = -host.ActualHeight; break;
                     case TransitionType.ScrollDownIn:
-                        sdy = -host.ActualHeight; edy = 0; edx = host.ActualHeight; break;
+                        sdy = -host.ActualHeight; nextEnd = 0; currentEnd = host.ActualHeight; break;
                 }
 
                 host.NextImage.RenderTransform = new TranslateTransform(sdx, sdy);
@@ -91,24 +91,24 @@ namespace SlideImageShow.Services.Transitions.Effekte
 
                 if (isX)
                 {
-                    var anim1 = new DoubleAnimation(edx, duration) { BeginTime = beginTime };
+                    var anim1 = new DoubleAnimation(nextEnd, duration) { BeginTime = beginTime };
                     Storyboard.SetTarget(anim1, host.NextImage);
                     Storyboard.SetTargetProperty(anim1, new PropertyPath("(UIElement.RenderTransform).(TranslateTransform.X)"));
                     sb.Children.Add(anim1);
 
-                    var anim2 = new DoubleAnimation(edy, duration) { BeginTime = beginTime };
+                    var anim2 = new DoubleAnimation(currentEnd, duration) { BeginTime = beginTime };
                     Storyboard.SetTarget(anim2, host.CurrentImage);
                     Storyboard.SetTargetProperty(anim2, new PropertyPath("(UIElement.RenderTransform).(TranslateTransform.X)"));
                     sb.Children.Add(anim2);
                 }
                 else
                 {
-                    var anim1 = new DoubleAnimation(edy, duration) { BeginTime = beginTime };
+                    var anim1 = new DoubleAnimation(nextEnd, duration) { BeginTime = beginTime };
                     Storyboard.SetTarget(anim1, host.NextImage);
                     Storyboard.SetTargetProperty(anim1, new PropertyPath("(UIElement.RenderTransform).(TranslateTransform.Y)"));
                     sb.Children.Add(anim1);
 
-                    var anim2 = new DoubleAnimation(edx, duration) { BeginTime = beginTime };
+                    var anim2 = new DoubleAnimation(currentEnd, duration) { BeginTime = beginTime };
                     Storyboard.SetTarget(anim2, host.CurrentImage);
                     Storyboard.SetTargetProperty(anim2, new PropertyPath("(UIElement.RenderTransform).(TranslateTransform.Y)"));
                     sb.Children.Add(anim2);

@@ -67,21 +67,21 @@ public class ZoomEffect : ITransitionEffect
 
             case TransitionType.ZoomInOut:
                 // Next: Min -> Max -> Min -> 1, in three equal phases.
-                var p1Dur = TimeSpan.FromMilliseconds(duration.TotalMilliseconds / 3.0);
+                var phaseDuration = TimeSpan.FromMilliseconds(duration.TotalMilliseconds / 3.0);
                 
                 nextScale.ScaleX = minScale; nextScale.ScaleY = minScale;
                 
                 // Phase 1: Next Min -> Max
-                var p1Next = CreateScaleAnimation(host.NextImage, maxScale, p1Dur, beginTime, true);
-                var p1NextY = CreateScaleAnimation(host.NextImage, maxScale, p1Dur, beginTime, false);
+                var p1Next = CreateScaleAnimation(host.NextImage, maxScale, phaseDuration, beginTime, true);
+                var p1NextY = CreateScaleAnimation(host.NextImage, maxScale, phaseDuration, beginTime, false);
                 
                 // Phase 2: Next Max -> Min
-                var p2Next = CreateScaleAnimation(host.NextImage, minScale, p1Dur, beginTime + p1Dur, true);
-                var p2NextY = CreateScaleAnimation(host.NextImage, minScale, p1Dur, beginTime + p1Dur, false);
+                var p2Next = CreateScaleAnimation(host.NextImage, minScale, phaseDuration, beginTime + phaseDuration, true);
+                var p2NextY = CreateScaleAnimation(host.NextImage, minScale, phaseDuration, beginTime + phaseDuration, false);
                 
                 // Phase 3: Next Min -> 1.0
-                var p3Next = CreateScaleAnimation(host.NextImage, 1.0, p1Dur, beginTime + p1Dur + p1Dur, true);
-                var p3NextY = CreateScaleAnimation(host.NextImage, 1.0, p1Dur, beginTime + p1Dur + p1Dur, false);
+                var p3Next = CreateScaleAnimation(host.NextImage, 1.0, phaseDuration, beginTime + phaseDuration + phaseDuration, true);
+                var p3NextY = CreateScaleAnimation(host.NextImage, 1.0, phaseDuration, beginTime + phaseDuration + phaseDuration, false);
                 
                 sb.Children.Add(p1Next); sb.Children.Add(p1NextY);
                 sb.Children.Add(p2Next); sb.Children.Add(p2NextY);

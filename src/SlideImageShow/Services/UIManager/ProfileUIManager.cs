@@ -174,14 +174,14 @@ namespace SlideImageShow.Services.UIManager
                     _mainWindow.StoreCurrentSettingsForRestore();
                 }
 
-                var (loadedProfile, loadedProfileName) = _profileService.LoadProfile(selectedProfile.Name);
+                var (loadedProfile, loadedProfileJson) = _profileService.LoadProfile(selectedProfile.Name);
 
-                if (loadedProfile != null && !string.IsNullOrEmpty(loadedProfileName))
+                if (loadedProfile != null && !string.IsNullOrEmpty(loadedProfileJson))
                 {
                     var targetSettings = _mainWindow.CurrentSettings;
 
                     // Schritt 2: Subsystem-Profile rein dateibasiert über die aktuellen Einstellungen legen
-                    ProfileMerger.MergeProfileOverCurrentSettings(targetSettings, loadedProfile, loadedProfileName);
+                    ProfileMerger.MergeProfileOverCurrentSettings(targetSettings, loadedProfile, loadedProfileJson);
                     LogService.LogProfile($"Profil-Daten von '{selectedProfile.Name}' wurden über die aktiven Einstellungen gelegt.");
 
                     targetSettings.IsProfileActive = true;
@@ -223,13 +223,13 @@ namespace SlideImageShow.Services.UIManager
                 string firstProfileName = loadedSet.ProfileNames.First();
                 LogService.LogProfile($"Lade initiales Profil '{firstProfileName}' aus Set '{loadedSet.Name}'.");
 
-                var (initialProfile, initialProfileName) = _profileService.LoadProfile(firstProfileName);
-                if (initialProfile != null && !string.IsNullOrEmpty(initialProfileName))
+                var (initialProfile, initialProfileJson) = _profileService.LoadProfile(firstProfileName);
+                if (initialProfile != null && !string.IsNullOrEmpty(initialProfileJson))
                 {
                     var targetSettings = _mainWindow.CurrentSettings;
 
                     // Schritt 2: Das erste Profil des Sets rein dateibasiert über die aktuellen Einstellungen legen
-                    ProfileMerger.MergeProfileOverCurrentSettings(targetSettings, initialProfile, initialProfileName);
+                    ProfileMerger.MergeProfileOverCurrentSettings(targetSettings, initialProfile, initialProfileJson);
                     LogService.LogProfile($"Profil-Daten von '{firstProfileName}' wurden für Set-Wiedergabe gemerged.");
 
                     targetSettings.IsSetActive = true;
