@@ -48,7 +48,7 @@ namespace SlideImageShow
                 }
             }
 
-            // [ERROR HANDLING] Hook up global exception handlers.
+            // Hook up global exception handlers.
             // This must be done after the single instance check.
             Dispatcher.UnhandledException += OnDispatcherUnhandledException;
             AppDomain.CurrentDomain.UnhandledException += OnAppDomainUnhandledException;

@@ -310,7 +310,7 @@ namespace SlideImageShow.Services
                     totalCount = (long)(cmdCount.ExecuteScalar() ?? 0L);
                 }
 
-                // 3. KORREKTE ORDER BY KLAUSEL FÜR DIE SORTIERUNG AUFBAUEN
+                // 3. ORDER BY KLAUSEL FÜR DIE SORTIERUNG AUFBAUEN
                 string orderByClause = settings.SortOrder switch
                 {
                     "Aufnahmezeit" => settings.SortDirection == "Absteigend" ? "ORDER BY Taken DESC" : "ORDER BY Taken ASC",

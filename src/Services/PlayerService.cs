@@ -1,4 +1,3 @@
-// Services/PlayerService.cs
 using MetadataExtractor.Formats.Xmp;
 using Microsoft.Data.Sqlite;
 using SlideImageShow.Models;
@@ -23,13 +22,13 @@ namespace SlideImageShow.Services
     {
 
 
-        // Die ID-Liste wird jetzt dynamisch von der Datenbank geladen
+        // Die ID-Liste wird dynamisch aus der Datenbank geladen
         private List<long> _slideIds = new List<long>();
         private int _currentIndex = -1;
         private int _playedSessionCounter;
         private int _loopCounter;
         private bool _isSetMode = false;
-        private ProfileSet? _activeSet; // Der Typ wird jetzt korrekt aufgelöst
+        private ProfileSet? _activeSet;
         private Dictionary<string, List<long>> _setPlaylistIds = new Dictionary<string, List<long>>();
         private int _currentProfileIndexInSet = -1;
         private int _currentGlobalEffectIndex = -1;
@@ -310,7 +309,7 @@ namespace SlideImageShow.Services
                             }
                         }
 
-                        _playedSessionCounter += idsForFrame.Count; // HIER anzahl erhöhen
+                        _playedSessionCounter += idsForFrame.Count; // Anzahl gezeigter Bilder erhöhen
                         OnStatus?.Invoke(string.Format(Strings.Status_SlideshowRunning, _playedSessionCounter, GetCurrentPlaylist().Count));
 
                         await this._currentPlaybackStrategy.AnimateFrameAsync(idsForFrame, cancellationToken);
@@ -340,7 +339,7 @@ namespace SlideImageShow.Services
                 return (new AppSettings(), false);
 
             _currentProfileIndexInSet++;
-            // --- NEUE LOGIK FÜR WIEDERHOLUNG ---
+            // --- Ende der Profilliste: Wiederholung ---
             if (_currentProfileIndexInSet >= currentSet.ProfileNames.Count)
             {
                 // Das Ende der Liste wurde erreicht. Prüfe, ob der Loop-Modus aktiv ist.
@@ -378,7 +377,7 @@ namespace SlideImageShow.Services
                 // Anstatt zu starten, überspringen wir direkt das nächste Profil
                 return await Task.Run(() => SwitchToNextProfileInSetAsync());
             }
-            // --- NEU: Pipeline mit den Profil-spezifischen IDs initialisieren ---
+            // --- Pipeline mit den Profil-spezifischen IDs initialisieren ---
             if (_pipelineService != null)
             {
                 await _pipelineService.UpdatePlaylistAsync(ids, 0);
@@ -449,8 +448,8 @@ namespace SlideImageShow.Services
             {
                 if (_isManualNavigation)
                 {
-                    // --- NEU: FIX FÜR DEN PRIORITÄTSINVERTIERUNG-DEADLOCK ---
-                    // Wir fügen eine Task.Delay(-1) (unendlich lang) hinzu, wenn ein Slide manuell übersprungen wird.
+                    // --- Gegen den Deadlock durch Prioritätsinversion ---
+                    // Task.Delay(-1) (unendlich lang), wenn ein Slide manuell übersprungen wird.
                     // Dies erzwingt, dass der Loop hier "hängen bleibt" und von der GUI-Navigation abgebrochen wird.
                     await Task.Delay(-1, linkedCts.Token);
                     return;
@@ -563,7 +562,7 @@ namespace SlideImageShow.Services
                         this._lastUsedEffectGroup = settings.SelectedTransitionGroup;
                     }
                     _currentGroupEffectIndex++;
-                    // Index ist jetzt korrekt (0, 1, 2...) und wird mit dem Modulo-Operator zurückgesetzt.
+                    // Index läuft 0, 1, 2... und wird mit dem Modulo-Operator zurückgesetzt.
                     var index = _currentGroupEffectIndex % availableTransitions.Count;
                     return availableTransitions[index];
                 }
@@ -627,7 +626,7 @@ namespace SlideImageShow.Services
 
                 // Berechne, wie viele Bilder rückwärts gesprungen werden muss
                 var currentSettings = _currentSettings;
-                var cellCount = GetCellCountFromLayout(currentSettings); // Nutze den existierenden Helper
+                var cellCount = GetCellCountFromLayout(currentSettings);
 
                 // Reduziere den Index um die Anzahl der Zellen
                 var target = (_currentIndex - cellCount + currentPlaylist.Count) % currentPlaylist.Count; // ein Frame zurück, vom ersten auf das letzte

@@ -6,7 +6,7 @@ using Xunit;
 namespace SlideImageShow.Tests
 {
     /// <summary>
-    /// Issue 3: EffectGroupService, DefaultSettingsService, LogCleanupLogic.
+    /// EffectGroupService, DefaultSettingsService, LogCleanupLogic.
     /// In der Sammlung "AppData", damit Tests auf Default.sisp und den Log-Ordner nacheinander laufen.
     /// </summary>
     [Collection("AppData")]

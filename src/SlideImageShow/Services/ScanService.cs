@@ -7,7 +7,7 @@ using SlideImageShow.Models;
 using SlideImageShow.Services;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Reflection;               // <-- Reflection
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using MagickGeometry = ImageMagick.MagickGeometry;
@@ -291,7 +291,7 @@ namespace SlideImageShow.Services
 
                     var slideItemBatch = new ConcurrentBag<SlideItem>();
 
-                    // === HIER DIE OPTION AUSLESEN ===
+                    // === Parallelität aus den Einstellungen (MaxScanParallelism) ===
                     var parallelOptions = new ParallelOptions()
                     {
                         CancellationToken = token,

@@ -91,8 +91,7 @@ namespace SlideImageShow.Views.Controls
                 // Bestimmt das Format basierend auf IsDecimalAllowed
                 string format = IsDecimalAllowed ? "F1" : "F0"; // Einstellige Dezimale erlauben  
 
-                // **Wichtig:** Wir setzen das Format JETZT hier, um sicherzustellen, dass
-                // der korrekte formatierte Text angezeigt wird.
+                // Den Text im gewählten Format setzen, damit der korrekt formatierte Wert angezeigt wird.
                 ValueBox.Text = clampedValue.ToString(format, CultureInfo.CurrentCulture);
 
                 // Benachrichtigt über die Wertänderung

@@ -35,7 +35,7 @@ namespace SlideImageShow.Views.MainWindowControls
             _currentSettings = settings;
             _isUpdatingDurationProgrammatically = true;
 
-            // --- NEUE LOGIK: Display-Modus laden und RadioButton setzen ---
+            // --- Display-Modus laden und RadioButton setzen ---
             switch (settings.DisplayMode)
             {
                 case "Split": DisplayModeSplitRadio.IsChecked = true; break;
@@ -46,12 +46,11 @@ namespace SlideImageShow.Views.MainWindowControls
                 default: DisplayModeSingleRadio.IsChecked = true; break;
             }
 
-            // NEUE LOGIK: Animationsmodus laden
+            // Animationsmodus laden
             if (settings.GridAnimationMode == "Simultaneous")
                 GridAnimationSimultaneousRadio.IsChecked = true;
             else
                 GridAnimationSequentialRadio.IsChecked = true;
-            // --- ENDE NEUE LOGIK ---
 
             UpdateTransitionComboFilter();
 
@@ -125,7 +124,7 @@ namespace SlideImageShow.Views.MainWindowControls
             settings.CombineEffects = CombineEffectsCheck.IsChecked ?? false;
             settings.SelectedTransitionGroup = EffectGroupCombo.SelectedItem as string ?? "Alle Effekte";
 
-            // --- NEUE LOGIK: Display-Modus speichern ---
+            // --- Display-Modus speichern ---
             if (DisplayModeSplitRadio.IsChecked == true) settings.DisplayMode = "Split";
             else if (DisplayModeGridRadio.IsChecked == true) settings.DisplayMode = "Grid";
             else if (DisplayModeMosaicRadio.IsChecked == true) settings.DisplayMode = "Mosaic";
@@ -190,7 +189,7 @@ namespace SlideImageShow.Views.MainWindowControls
         {
             if (_currentSettings == null) return;
 
-            // --- KORREKTUR: TransitionType muss nullable sein, da selectedTransition auch bei null überprüft wird ---
+            // --- TransitionType ist nullable, da selectedTransition auch auf null geprüft wird ---
             TransitionType? selectedTransition = TransitionCombo.SelectedItem as TransitionType?;
 
             bool isMultiFrameMode = DisplayModeGridRadio.IsChecked == true || DisplayModeSplitRadio.IsChecked == true || DisplayModeMosaicRadio.IsChecked == true || DisplayModeCollageRadio.IsChecked == true;

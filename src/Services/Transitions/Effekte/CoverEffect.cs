@@ -60,7 +60,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
                     break;
             }
 
-            // 3) Trasnform anlegen & setzen
+            // 3) Transform anlegen & setzen
             host.NextImage.RenderTransform = new TranslateTransform(fromX, fromY);
 
             // 4) Animation

@@ -125,7 +125,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
             splitGrid.Children.Add(image2);
             host.AddVisualChild(splitGrid);
 
-            // Zielwerte für die Animation basieren jetzt auf der korrekten, berechneten Größe
+            // Zielwerte für die Animation basieren auf der berechneten Größe
             double startPos1 = isOutward ? 0 : (isHorizontal ? -splitGrid.Width / 2 : -splitGrid.Height / 2);
             double endPos1 = isOutward ? (isHorizontal ? -splitGrid.Width / 2 : -splitGrid.Height / 2) : 0;
             double startPos2 = isOutward ? 0 : (isHorizontal ? splitGrid.Width / 2 : splitGrid.Height / 2);
@@ -230,7 +230,7 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 Grid.SetColumn(images[i], i % 2);
                 quadrantGrid.Children.Add(images[i]);
 
-                // Setzt die Anfangsposition basierend auf der animations-richtung
+                // Setzt die Anfangsposition basierend auf der Animationsrichtung
                 double startX = isOutward ? 0 : startPositions[i].x;
                 double endX = isOutward ? startPositions[i].x : 0;
                 double startY = isOutward ? 0 : startPositions[i].y;

@@ -180,7 +180,7 @@ namespace SlideImageShow.Services.UIManager
                 {
                     var targetSettings = _mainWindow.CurrentSettings;
 
-                    // Schritt 2: Subsystem-Profile rein dateibasiert über die aktuellen Einstellungen legen
+                    // Profil rein dateibasiert über die aktuellen Einstellungen legen
                     ProfileMerger.MergeProfileOverCurrentSettings(targetSettings, loadedProfile, loadedProfileJson);
                     LogService.LogProfile($"Profil-Daten von '{selectedProfile.Name}' wurden über die aktiven Einstellungen gelegt.");
 
@@ -228,7 +228,7 @@ namespace SlideImageShow.Services.UIManager
                 {
                     var targetSettings = _mainWindow.CurrentSettings;
 
-                    // Schritt 2: Das erste Profil des Sets rein dateibasiert über die aktuellen Einstellungen legen
+                    // Das erste Profil des Sets rein dateibasiert über die aktuellen Einstellungen legen
                     ProfileMerger.MergeProfileOverCurrentSettings(targetSettings, initialProfile, initialProfileJson);
                     LogService.LogProfile($"Profil-Daten von '{firstProfileName}' wurden für Set-Wiedergabe gemerged.");
 
