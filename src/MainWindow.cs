@@ -1,32 +1,24 @@
 using SlideImageShow.Models;
-using SlideImageShow.Resources;
 using SlideImageShow.Services;
 using SlideImageShow.Services.UIManager;
 using SlideImageShow.Views;
-using SlideImageShow.Views.Controls;
 using SlideImageShow.Views.Developer;
 using SlideImageShow.Views.Dialogs;
 using SlideImageShow.Views.Filter;
 using SlideImageShow.Views.MainWindowControls;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static SlideImageShow.Resources.Strings;
 using Color = System.Windows.Media.Color;
-using ComboBox = System.Windows.Controls.ComboBox;
 using Forms = System.Windows.Forms;
-using Imaging = System.Windows.Media.Imaging;
-using Image = System.Windows.Controls.Image;
 using Strings = SlideImageShow.Resources.Strings;
 
 namespace SlideImageShow
@@ -72,7 +64,6 @@ namespace SlideImageShow
         private Task _scanTask = Task.CompletedTask;
         private readonly object _scanLock = new object();
 
-        private CancellationTokenSource _cts = new();
         private readonly Brush _orangeBrush = new SolidColorBrush(Color.FromRgb(255, 165, 0));
         private readonly Brush _greenBrush = new SolidColorBrush(Colors.SeaGreen);
         private Task _playlistUpdateTask = Task.CompletedTask;
@@ -408,11 +399,6 @@ namespace SlideImageShow
                 },
                 forceRescan
             );
-        }
-
-        private async Task PreIndexAndBuildPlaylistAsync()
-        {
-            await UpdateAndApplyFilters();
         }
 
         /// <summary>
@@ -1100,22 +1086,6 @@ namespace SlideImageShow
         }
 
         /// <summary>
-        /// Helps finding the Monitor for fullscreen view.
-        /// </summary>
-        private System.Windows.Forms.Screen FindScreenByDeviceName(string device)
-        {
-            if (!string.IsNullOrWhiteSpace(device))
-            {
-                foreach (var s in Forms.Screen.AllScreens)
-                {
-                    if (string.Equals(s.DeviceName, device, StringComparison.OrdinalIgnoreCase))
-                        return s;
-                }
-            }
-            return Forms.Screen.PrimaryScreen ?? Forms.Screen.AllScreens.First();
-        }
-
-        /// <summary>
         /// Extracts the Display Index (1-based) from the trailing digits of a device name like "\\.\DISPLAY3".
         /// Falls back to 1 if the suffix is missing/unparsable.
         /// </summary>
@@ -1435,7 +1405,6 @@ namespace SlideImageShow
                 LogService.LogTrace("Playlist update task completed.");
             }
 
-            _cts = new CancellationTokenSource();
             var playlist = new List<long>();
 
             if (_settings.IsSetActive)
@@ -2432,8 +2401,6 @@ namespace SlideImageShow
             _persistentGridCacheService.Stop();
 
             _pipelineService.Stop();
-            _cts?.Cancel();
-            _cts?.Dispose();
         }
     }
 }

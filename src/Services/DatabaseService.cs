@@ -15,7 +15,6 @@ namespace SlideImageShow.Services
     {
         private readonly string _dbPath;
         private readonly string _connString;
-        private readonly object _dbLock = new();
 
         public DatabaseService(string? dbPath = null)
         {

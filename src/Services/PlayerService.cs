@@ -1,15 +1,11 @@
-using MetadataExtractor.Formats.Xmp;
-using Microsoft.Data.Sqlite;
 using SlideImageShow.Models;
 using SlideImageShow.Resources;
 using SlideImageShow.Services.Playback;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection.Metadata;
 using System.Threading;
 using System.Threading.Tasks;
-using static System.Net.Mime.MediaTypeNames;
 
 
 namespace SlideImageShow.Services
@@ -49,7 +45,6 @@ namespace SlideImageShow.Services
         private EffectGroupService? _effectGroupService;
         private ProfileService? _profileService;
         private IPlaybackStrategy? _currentPlaybackStrategy;
-        private List<string> _globalFoldersForSetFallback = new List<string>();
         public int CurrentIndexForDisplay => _currentIndex;
         public int TotalCountForDisplay => GetCurrentPlaylist().Count; 
         public int PlayedCountForDisplay => _playedSessionCounter;
@@ -156,7 +151,6 @@ namespace SlideImageShow.Services
             _profileService = profileService;
             _databaseService = dbService;
             _pipelineService = pipelineService;
-            _globalFoldersForSetFallback = globalFolders;
             _effectGroupService = effectGroupService;
             _hostWidth = hostWidth;
             _hostHeight = hostHeight;

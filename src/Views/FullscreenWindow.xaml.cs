@@ -1,6 +1,5 @@
 using SlideImageShow.Models;
 using SlideImageShow.Services;
-using SlideImageShow.Views.Controls;
 using System;
 using System.Linq;
 using System.Windows;
@@ -16,7 +15,6 @@ namespace SlideImageShow.Views
 		private readonly PlayerService _player;
 		private AppSettings _settings;
 		private readonly ImageLoader _loader;
-		private readonly ImagePipelineService _pipelineService;
 		private readonly DatabaseService _databaseService;
 		private readonly MainWindow _owner;
 
@@ -28,7 +26,6 @@ namespace SlideImageShow.Views
 			_player = player;
 			_settings = settings;
 			_loader = loader;
-			_pipelineService = pipelineService;
 			_databaseService = owner.DatabaseService;
 
 			Stage.Initialize(_loader, _player);
@@ -37,7 +34,6 @@ namespace SlideImageShow.Views
 
 			Cursor = settings.HideCursor ? Cursors.None : Cursors.Arrow;
 
-			Closed += FullscreenWindow_Closed;
 			PreviewKeyDown += Window_PreviewKeyDown;
 			PreviewMouseWheel += Window_PreviewMouseWheel;
 			Loaded += (s, e) => PositionAndMaximizeOnTargetMonitor();
@@ -99,7 +95,7 @@ namespace SlideImageShow.Views
 			{
 				using (HwndSource src = new(new()))
 				{
-					transform = ((System.Windows.Media.CompositionTarget)src.CompositionTarget).TransformToDevice;
+					transform = src.CompositionTarget.TransformToDevice;
 				}
 			}
 
@@ -112,10 +108,6 @@ namespace SlideImageShow.Views
 			Top = topLeft.Y;
 			WindowState = WindowState.Maximized;
 			Topmost = true;
-		}
-
-		private void FullscreenWindow_Closed(object? sender, EventArgs e)
-		{
 		}
 
 		private async Task Player_OnShowNext(ReadyFrame frame, CancellationToken token)

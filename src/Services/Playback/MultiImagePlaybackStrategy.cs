@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
-using SlideImageShow.Models;
 
 namespace SlideImageShow.Services.Playback
 {

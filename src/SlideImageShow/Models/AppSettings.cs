@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SlideImageShow.Services;
-using System.Reflection;
 
 namespace SlideImageShow.Models
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
@@ -127,25 +126,6 @@ namespace SlideImageShow.Services
                 if (tempElement != null)
                     host.RemoveVisualChild(tempElement); // Completed läuft nach dem Anhalten nicht mehr
             }
-        }
-
-        private static void AddGlobalCrossFade(
-            Storyboard sb,
-            ITransitionHost host,
-            TimeSpan duration,
-            TimeSpan beginTime)
-        {
-            var fadeInNext = new DoubleAnimation(1, duration) { BeginTime = beginTime };
-            Storyboard.SetTarget(fadeInNext, host.NextImage);
-            Storyboard.SetTargetProperty(fadeInNext,
-                new PropertyPath(UIElement.OpacityProperty));
-            sb.Children.Add(fadeInNext);
-
-            var fadeOutCurrent = new DoubleAnimation(0, duration) { BeginTime = beginTime };
-            Storyboard.SetTarget(fadeOutCurrent, host.CurrentImage);
-            Storyboard.SetTargetProperty(fadeOutCurrent,
-                new PropertyPath(UIElement.OpacityProperty));
-            sb.Children.Add(fadeOutCurrent);
         }
 
         private static readonly Dictionary<TransitionType, ITransitionEffect> _effects = new()

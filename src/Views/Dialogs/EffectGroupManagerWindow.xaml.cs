@@ -1,7 +1,4 @@
-using Microsoft.Win32;
 using System.Windows;
-using System.Windows.Controls;
-using Forms = System.Windows.Forms;
 
 namespace SlideImageShow.Views.Dialogs
 {

@@ -1,13 +1,10 @@
-using MetadataExtractor.Formats.Exif;
 using SlideImageShow.Models;
-using SlideImageShow.Resources;
 using SlideImageShow.Services;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,13 +1,10 @@
 using Microsoft.Win32;
 using SlideImageShow.Models;
 using SlideImageShow.Resources;
-using SlideImageShow.Services;
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace SlideImageShow.Views.Developer
 {

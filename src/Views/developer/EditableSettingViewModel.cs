@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Reflection;
-using System.Resources;
 using System.Globalization;
 using SlideImageShow.Resources;
 

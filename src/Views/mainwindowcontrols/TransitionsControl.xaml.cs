@@ -1,12 +1,10 @@
 using SlideImageShow.Models;
 using SlideImageShow.Services;
-using SlideImageShow.Views.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 
 namespace SlideImageShow.Views.MainWindowControls
 {

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using SlideImageShow.Models;
 using SlideImageShow.Resources;
-using SlideImageShow.Views;
 using SlideImageShow.Views.Dialogs;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Media;
 using SlideImageShow.Models;
 using SlideImageShow.Resources;
-using System.Collections;
 
 namespace SlideImageShow.Views.MainWindowControls
 {
