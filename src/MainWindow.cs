@@ -1405,7 +1405,7 @@ namespace SlideImageShow
                 LogService.LogTrace("Playlist update task completed.");
             }
 
-            var playlist = new List<long>();
+            List<long> playlist;
 
             if (_settings.IsSetActive)
             {

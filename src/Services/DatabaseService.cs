@@ -416,9 +416,7 @@ namespace SlideImageShow.Services
 
                 // Wir verarbeiten die Pfade in Chunks, um das Limit von SQLITE_MAX_VARIABLE_NUMBER (meist 999) nicht zu sprengen
                 const int chunkSize = 100;
-                var chunks = paths.Chunk(chunkSize);
-
-                foreach (var chunk in chunks)
+                foreach (var chunk in paths.Chunk(chunkSize))
                 {
                     using var cmd = conn.CreateCommand();
 

@@ -619,8 +619,7 @@ namespace SlideImageShow.Services
                 if (!currentPlaylist.Any()) return;
 
                 // Berechne, wie viele Bilder rückwärts gesprungen werden muss
-                var currentSettings = _currentSettings;
-                var cellCount = GetCellCountFromLayout(currentSettings);
+                var cellCount = GetCellCountFromLayout(_currentSettings);
 
                 // Reduziere den Index um die Anzahl der Zellen
                 var target = (_currentIndex - cellCount + currentPlaylist.Count) % currentPlaylist.Count; // ein Frame zurück, vom ersten auf das letzte

@@ -143,7 +143,7 @@ namespace SlideImageShow.Views
 				string gpuInfo = GetWmiProperty("Win32_VideoController", "Name");
 
 				string crashLogContent = Strings.BugReport_Body_NoCrashLog;
-				string crashLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SlideImageShow", "crash_report.log");
+				string crashLogPath = LogService.CrashReportLogPath;
 				if (File.Exists(crashLogPath))
 				{
 					crashLogContent = File.ReadAllText(crashLogPath);

@@ -15,7 +15,7 @@ namespace SlideImageShow.Services.DisplayStrategies
 
         public async Task UpdateAsync(ReadyFrame frame, CancellationToken token)
         {
-            LogService.LogTrace($"Executing SingleImageViewStrategy.UpdateAsync.");
+            LogService.LogTrace("Executing SingleImageViewStrategy.UpdateAsync.");
             
             // Logging path for debug
             var item = frame.AllItems.FirstOrDefault();

@@ -50,22 +50,22 @@ namespace SlideImageShow.Services.Transitions.Effekte
                 TransitionType.WipeUp => (
                         wiper.VerticalAlignment = VerticalAlignment.Bottom,
                         wiper.Height = 0,
-                        new DoubleAnimation(host.ActualHeight, duration) { }
+                        new DoubleAnimation(host.ActualHeight, duration)
                         ).Item3,
                 TransitionType.WipeLeft => (
                         wiper.HorizontalAlignment = HorizontalAlignment.Right,
                         wiper.Width = 0,
-                        new DoubleAnimation(host.ActualWidth, duration) { }
+                        new DoubleAnimation(host.ActualWidth, duration)
                         ).Item3,
                 TransitionType.WipeRight => (
                         wiper.HorizontalAlignment = HorizontalAlignment.Left,
                         wiper.Width = 0,
-                        new DoubleAnimation(host.ActualWidth, duration) { }
+                        new DoubleAnimation(host.ActualWidth, duration)
                         ).Item3,
                 _ => (
                         wiper.VerticalAlignment = VerticalAlignment.Top,
                         wiper.Height = 0,
-                        new DoubleAnimation(host.ActualHeight, duration) { }
+                        new DoubleAnimation(host.ActualHeight, duration)
                         ).Item3
             };
             wipeAnimation.BeginTime = beginTime;
