@@ -1174,7 +1174,7 @@ namespace SlideImageShow
                     if (!NativeMethods.SetupDiEnumDeviceInfo(devInfo, i, ref devData))
                         break;
 
-                    // HardwareID (PnPID) holen, z. B. "MONITOR\DELL40FF\..."
+                    // HardwareID (PnPID) holen, z. B. "MONITOR\DEL40FF\..."
                     string hardwareId = GetDeviceRegistryProperty(devInfo, devData, NativeMethods.SPDRP_HARDWAREID);
 
                     // EDID-Produktname holen

@@ -363,7 +363,8 @@ namespace SlideImageShow.Services
             lock (_slidesLock)
             {
                 ids = _setPlaylistIds.TryGetValue(nextProfileName, out var list) ? list : new List<long>();
-            }            if (!ids.Any())
+            }
+            if (!ids.Any())
             {
                 OnStatus?.Invoke(string.Format(Strings.Status_SetNoImagesAfterFilter, currentSet.Name, nextProfileName));
                 // Hat kein Profil des Sets Bilder, endet die Set-Wiedergabe (sonst sucht die Wiederholung endlos).

@@ -108,7 +108,7 @@ namespace SlideImageShow.Services
             var systemPath = Path.Combine(_systemProfilesDirectory, $"{profileName}.sisp");
             if (File.Exists(systemPath)) return LoadFromFile(systemPath, profileName);
 
-            return (null, null); // Frühzeitige, sichere Rückgabe
+            return (null, null);
         }
 
         private (AppSettings? Settings, string JsonContent) LoadFromFile(string filePath, string profileName)
